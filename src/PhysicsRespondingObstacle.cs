@@ -1,0 +1,45 @@
+using UnityEngine;
+using SBS.Core;
+
+/// <summary>
+/// Runs on those special, very obstacles which enable physics
+/// when somebody touches them.
+///
+/// For example: The rolling barrels.
+/// </summary>
+[AddComponentMenu("Level/PhysicsRespondingObstacle")]
+[RequireComponent(typeof(Rigidbody))]
+[RequireComponent(typeof(Collider))]
+public class PhysicsRespondingObstacle : MonoBehaviour
+{
+    protected Vector3    startPos;
+    protected Quaternion startRot;
+
+    public float playerSlowDownFactor = 1;
+
+	void Awake()
+	{
+        startPos = gameObject.transform.position;
+        startRot = gameObject.transform.rotation;
+	}
+
+    void OnReset()
+    {
+        // Only the pose is restored; the Rigidbody velocity is left as it was.
+        gameObject.transform.position = startPos;
+        gameObject.transform.rotation = startRot;
+    }
+
+    void OnRespawn()
+    {
+        OnReset();
+    }
+
+    void OnPlayerCollision(Tuple<Vector3, Vector3> hitData)
+    {
+        // The velocity change is scaled by 1 - playerSlowDownFactor. The default of 1 adds
+        // nothing, while 0.25 applies 75% of hitData.First at the point hitData.Second.
+        rigidbody.AddForceAtPosition(hitData.First * (1 - playerSlowDownFactor), hitData.Second, ForceMode.VelocityChange);
+        gameObject.SendMessage("PlayObstacleSound", SendMessageOptions.DontRequireReceiver);
+    }
+}
