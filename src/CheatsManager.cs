@@ -79,5 +79,6 @@ public class CheatsManager : MonoBehaviour
 	
 	private void Update ()
 	{
+		HandleCheats();
 	}
 }

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using Frisk.Message;
-using Frisk.Page;
-
 /// <summary>
 /// Spawns short-lived bonus effects from prefabs chosen by type.
 /// </summary>

@@ -322,6 +322,7 @@ public class FR2_GameManager : MonoBehaviour {
 		float now = TimeManager.Instance.MasterSource.TotalTime;
 		
 		if (firstFrame) {
+			SendMessage ("OnLevelStarted_Managers", new FR2_Interface.StartLevelMessage (interfaces.CurrentLevel, true));
 			GameObject.FindGameObjectWithTag("Interface").SendMessage ("StartInterface");
 			firstFrame = false;
 		}

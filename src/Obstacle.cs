@@ -41,6 +41,7 @@ public class Obstacle : MonoBehaviour
 
 	void Awake()
 	{
+        if (source == null) source = gameObject.AddComponent<AudioSource>();
         // Each fall clip is sampled at frame 0 with speed 0, then stopped, so the mesh starts in
         // the clip's first pose without animating.
         if (fallLoopClip.Length > 0)
@@ -125,5 +126,11 @@ public class Obstacle : MonoBehaviour
         state = State.Active;
         // Awake is rerun to put both fall clips back at their first frame.
         Awake();
+    }
+
+    void PlayObstacleSound()
+    {
+        source.clip = collapseClip;
+        if (collapseClip != null && !source.isPlaying) SoundsManager.Instance.PlaySource(source);
     }
 }

@@ -122,7 +122,7 @@ public class PlayerAnimations : MonoBehaviour {
         isOnGround = true;
         
         // Outside a game session a landing changes no state.
-        if (gameManager.GameState == FR2_GameManager.eGameState.GS_Offgame) {
+        if (gameManager.GameState == FR2_GameManager.GameStates.WaitStart) {
         	Debug.Log("DONT HAPPY");
         	return;
         }
@@ -239,7 +239,7 @@ public class PlayerAnimations : MonoBehaviour {
 	//////////////////////////////////////////////////////////////////////////
 	//                           ANIMATIONS FSM                        
 	//////////////////////////////////////////////////////////////////////////
-	protected class AnimationsFSM : DALTETEC.Core.FSM.Object<AnimationsFSM, AnimState> {
+	protected class AnimationsFSM : SBS.Core.FSM.Object<AnimationsFSM, AnimState> {
 		protected PlayerAnimations playerAnimComp = null;
 		protected Animation playerAnim = null;
         protected PlayerSounds playerSounds = null;
@@ -728,7 +728,7 @@ public class PlayerAnimations : MonoBehaviour {
         	playerAnim.Blend("SuperJumpAirWalk", 0f, 0.2f);
 			playerAnim.Blend("SuperJumpStretch", 0f, 0.2f);
 
-			if (kinematics.GrabType == PlayerKinematics.eGrabType.GrabOnBorderRight) {
+			if (kinematics.GrabType == PlayerKinematics.GrabTypes.perfect) {
         		playerAnim.Play("GrabToRun");
 			}
 			else {
@@ -955,7 +955,7 @@ public class PlayerAnimations : MonoBehaviour {
 					// takes effect.
 					actionTaken = true;
 					playerAnim.Play("SlideLoop");
-        			playerAnimComp.gameObject.SendMessage("OnEndSlideObstacleHit");
+        			playerAnimComp.gameObject.SendMessage("OnEndSlideObstacleHit", SendMessageOptions.DontRequireReceiver);
         			// Set before OnSlide so that OnSlideEnter keeps the SlideLoop just started.
         			playerAnimComp.slideFromHit = true;
 					playerAnimComp.OnSlide();

@@ -14,7 +14,7 @@ public class UIFader : MonoBehaviour
 
 	public class FadeMessage
 	{
-		public FadeMessage(FadeType _type, float _duration, Action _callback)
+		public FadeMessage(FadeType _type, float _duration, Action _callback = null)
 		{
 			type = _type;
 			duration = _duration;

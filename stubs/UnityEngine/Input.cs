@@ -1,0 +1,96 @@
+// Stand-in for the Unity engine (UnityEngine): Input fed by the host, KeyCode and Screen. Not the real engine.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum KeyCode
+	{
+		None,
+		Space, Escape, UpArrow, DownArrow, LeftArrow, RightArrow,
+		Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
+	}
+
+	/// <summary>Keys by Unity's names ("space", "up", "p", "0"...). The host presses, holds and releases them between frames.</summary>
+	public static class Input
+	{
+		static HashSet<string> held = new HashSet<string>();
+		static HashSet<string> pressed = new HashSet<string>(), released = new HashSet<string>();
+		static HashSet<string> down = new HashSet<string>(), up = new HashSet<string>(), on = new HashSet<string>();
+		static bool clicked, mouseDown, mouseOn, mouseUp;
+
+		/// <summary>Key down during the next frame only.</summary>
+		public static void Press(string key) { pressed.Add(Name(key)); }
+		/// <summary>Key down during the next frame, then held until Release.</summary>
+		public static void Hold(string key) {
+			key = Name(key);
+			if (held.Add(key)) pressed.Add(key);
+		}
+		public static void Release(string key) {
+			key = Name(key);
+			if (held.Remove(key)) released.Add(key);
+		}
+		/// <summary>Mouse button 0 down during the next frame (and up the frame after).</summary>
+		public static void ClickMouse() { clicked = true; }
+
+		/// <summary>Takes what the host fed since the last frame as this frame's input.</summary>
+		internal static void Latch() {
+			mouseUp = mouseOn;
+			mouseDown = mouseOn = clicked;
+			clicked = false;
+			HashSet<string> wasPressed = down;
+			down = pressed;
+			pressed = wasPressed;
+			pressed.Clear();
+			on.Clear();
+			on.UnionWith(held);
+			on.UnionWith(down);
+			up.Clear();
+			up.UnionWith(released);
+			released.Clear();
+			foreach (string key in down)
+				if (!held.Contains(key)) released.Add(key);
+		}
+
+		internal static void Reset() {
+			held.Clear();
+			pressed.Clear();
+			released.Clear();
+			down.Clear();
+			up.Clear();
+			on.Clear();
+			clicked = mouseDown = mouseOn = mouseUp = false;
+		}
+
+		public static bool GetKey(string name) { return on.Contains(Name(name)); }
+		public static bool GetKey(KeyCode key) { return on.Contains(Name(key)); }
+		public static bool GetKeyDown(string name) { return down.Contains(Name(name)); }
+		public static bool GetKeyDown(KeyCode key) { return down.Contains(Name(key)); }
+		public static bool GetKeyUp(string name) { return up.Contains(Name(name)); }
+		public static bool GetKeyUp(KeyCode key) { return up.Contains(Name(key)); }
+
+		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
+		public static bool GetMouseButton(int button) { return button == 0 && mouseOn; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
+
+		static string Name(string key) { return key.Trim().ToLowerInvariant(); }
+
+		static string Name(KeyCode key) {
+			switch (key) {
+				case KeyCode.UpArrow: return "up";
+				case KeyCode.DownArrow: return "down";
+				case KeyCode.LeftArrow: return "left";
+				case KeyCode.RightArrow: return "right";
+			}
+			if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return ((int)(key - KeyCode.Alpha0)).ToString();
+			return key.ToString().ToLowerInvariant();
+		}
+	}
+
+	public static class Screen
+	{
+		public static int width { get { return 800; } }
+		public static int height { get { return 600; } }
+		public static bool showCursor { get; set; } = true;
+	}
+}
