@@ -101,6 +101,13 @@ public static class Host
                     output.WriteLine("no visible clip " + arg);
                 }
                 break;
+            case "focus":
+                if (arg != "on" && arg != "off") {
+                    output.WriteLine("usage: focus on|off");
+                } else {
+                    Engine.SetFocus(arg == "on");
+                }
+                break;
             case "stage":
                 foreach (string shown in MovieClipOverlayCameraBehaviour.instance.stage.Describe()) {
                     output.WriteLine(shown);

@@ -87,6 +87,7 @@ public class Bonus : MonoBehaviour
                 LevelRoot.Instance.BroadcastMessage("PlayFx", paramsFxTime);
             break;
 		case BonusTypes.trick:
+                LevelRoot.Instance.BroadcastMessage("PlayFx", new EffectsManager.FxParams(EffectsManager.FxType.Trick, transform.position));
 		break;
             
 		}

@@ -101,6 +101,14 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The player's window gains or loses focus: every active script gets OnApplicationFocus.</summary>
+		public static void SetFocus(bool focus) {
+			foreach (MonoBehaviour mb in behaviours.ToArray()) {
+				MethodInfo m = Messages.Find(mb.GetType(), "OnApplicationFocus").one;
+				if (m != null && !mb.destroyed && mb.gameObject.activeInHierarchy && mb.gameObject.InScene) Invoke(mb, m, focus);
+			}
+		}
+
 		/// <summary>Forgets every object, coroutine, pending destroy and load, time, input, prefs cache and page log.</summary>
 		public static void Reset() {
 			foreach (Component c in components.ToArray()) {
