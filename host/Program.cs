@@ -137,7 +137,7 @@ public static class Host
             Vector3 p = Course.Player.transform.position;
             player = string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", p.x, p.y, p.z);
         }
-        string uiState = ui.State + 2 >= 0 && ui.State + 2 < interfaceStates.Length ? interfaceStates[ui.State + 2] : ui.State.ToString();
+        string uiState = ui.PlayerData == null ? "-" : ui.State + 2 >= 0 && ui.State + 2 < interfaceStates.Length ? interfaceStates[ui.State + 2] : ui.State.ToString();
         return string.Format(CultureInfo.InvariantCulture,
             "state: interface {0}, game {1}, score {2}, time left {3:0.0}, camera {4}, paused {5}, player {6}, level {7}",
             uiState, game.GameState, game.Score, game.GameplayTime, camera,
