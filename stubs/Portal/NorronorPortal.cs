@@ -27,11 +27,6 @@ namespace Portal
 		static readonly List<int> scores = new List<int>();
 		static readonly List<Answer> pending = new List<Answer>();
 
-		/// <summary>The submitted scores, in the order they came.</summary>
-		public static IReadOnlyList<int> Scores {
-			get { return scores; }
-		}
-
 		/// <summary>Puts a fresh portal (empty board, no pending answers) in the page; again after each Engine.Reset.</summary>
 		public static void Install() {
 			scores.Clear();

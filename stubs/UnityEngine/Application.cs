@@ -61,12 +61,9 @@ namespace UnityEngine
 	/// <summary>A request to the network, recorded in WebPage.Requests; with no network it completes at once with an empty text.</summary>
 	public class WWW
 	{
-		public WWW(string url) { WebPage.Requests.Add("www GET " + url); }
 		public WWW(string url, byte[] postData) { WebPage.Requests.Add("www POST " + url); }
 
 		public bool isDone { get { return true; } }
-		public string text { get { return ""; } }
-		public string error { get { return null; } }
 	}
 
 	/// <summary>Kept in a plain text file, one "key=type:value" line each (type i, or s with the text URL-escaped); loaded lazily, written by Save().</summary>
@@ -107,19 +104,10 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) {
 			return TryGet(key, 'i', out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue;
 		}
 		public static void SetInt(string key, int value) { Values[key] = "i:" + value.ToString(CultureInfo.InvariantCulture); }
-
-		public static string GetString(string key) { return GetString(key, ""); }
-		public static string GetString(string key, string defaultValue) {
-			return TryGet(key, 's', out string v) ? Uri.UnescapeDataString(v) : defaultValue;
-		}
-		public static void SetString(string key, string value) { Values[key] = "s:" + Uri.EscapeDataString(value ?? ""); }
 
 		public static void Save() {
 			StringBuilder text = new StringBuilder();
@@ -159,11 +147,6 @@ namespace UnityEngine
 		public static void LogWarning(object message) { LogHandler?.Invoke("WARNING: " + Text(message)); }
 		public static void LogError(object message) { LogHandler?.Invoke("ERROR: " + Text(message)); }
 
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 	}
 }

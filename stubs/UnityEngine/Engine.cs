@@ -350,11 +350,6 @@ namespace UnityEngine
 			return c;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner) {
-			foreach (Coroutine c in coroutines)
-				if (c.owner == owner) c.done = true;
-		}
-
 		static void Advance(Coroutine c) {
 			bool more;
 			try {
@@ -373,9 +368,6 @@ namespace UnityEngine
 			if (y is WaitForEndOfFrame) {
 				c.waitKind = 1;
 				c.waitFrame = endOfFramePassed || inEndOfFrame ? Time.frameCount + 1 : Time.frameCount;
-			} else if (y is WaitForSeconds w) {
-				c.waitKind = 2;
-				c.waitUntil = Time.now + w.seconds;
 			} else if (y is WWW || y is AsyncOperation) {
 				c.waitKind = 3;
 				c.waitOn = y;
@@ -418,7 +410,6 @@ namespace UnityEngine
 				} else {
 					switch (c.waitKind) {
 						case 0: ready = c.waitFrame <= Time.frameCount; break;
-						case 2: ready = Time.now >= c.waitUntil; break;
 						case 3: ready = c.waitFrame <= Time.frameCount && (c.waitOn is WWW w ? w.isDone : ((AsyncOperation)c.waitOn).isDone); break;
 						default: ready = false; break;
 					}
@@ -524,21 +515,14 @@ namespace UnityEngine
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal float seconds;
-		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
 		internal readonly IEnumerator routine;
 		internal bool done;
-		/// <summary>0 a frame, 1 end of frame, 2 seconds, 3 WWW / AsyncOperation, 4 another coroutine.</summary>
+		/// <summary>0 a frame, 1 end of frame, 3 WWW / AsyncOperation, 4 another coroutine.</summary>
 		internal int waitKind;
 		internal int waitFrame;
-		internal double waitUntil;
 		internal object waitOn;
 		internal Coroutine waiter;
 
@@ -558,7 +542,6 @@ namespace UnityEngine
 		public static float time { get { return Engine.inFixed ? (float)fixedNow : (float)now; } }
 		/// <summary>Scaled frame time; inside FixedUpdate and the physics step, fixedDeltaTime.</summary>
 		public static float deltaTime { get { return Engine.inFixed ? fixedStep : frameDelta; } }
-		public static float fixedTime { get { return (float)fixedNow; } }
 		public static float realtimeSinceStartup { get { return (float)realNow; } }
 		public static int frameCount { get; internal set; }
 		/// <summary>0 stops fixed steps and scaled time.</summary>

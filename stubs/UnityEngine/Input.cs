@@ -15,9 +15,9 @@ namespace UnityEngine
 	public static class Input
 	{
 		static HashSet<string> held = new HashSet<string>();
-		static HashSet<string> pressed = new HashSet<string>(), released = new HashSet<string>();
-		static HashSet<string> down = new HashSet<string>(), up = new HashSet<string>(), on = new HashSet<string>();
-		static bool clicked, mouseDown, mouseOn, mouseUp;
+		static HashSet<string> pressed = new HashSet<string>();
+		static HashSet<string> down = new HashSet<string>(), on = new HashSet<string>();
+		static bool clicked, mouseDown, mouseOn;
 
 		/// <summary>Key down during the next frame only.</summary>
 		public static void Press(string key) { pressed.Add(Name(key)); }
@@ -26,16 +26,12 @@ namespace UnityEngine
 			key = Name(key);
 			if (held.Add(key)) pressed.Add(key);
 		}
-		public static void Release(string key) {
-			key = Name(key);
-			if (held.Remove(key)) released.Add(key);
-		}
-		/// <summary>Mouse button 0 down during the next frame (and up the frame after).</summary>
+		public static void Release(string key) { held.Remove(Name(key)); }
+		/// <summary>Mouse button 0 down during the next frame.</summary>
 		public static void ClickMouse() { clicked = true; }
 
 		/// <summary>Takes what the host fed since the last frame as this frame's input.</summary>
 		internal static void Latch() {
-			mouseUp = mouseOn;
 			mouseDown = mouseOn = clicked;
 			clicked = false;
 			HashSet<string> wasPressed = down;
@@ -45,33 +41,22 @@ namespace UnityEngine
 			on.Clear();
 			on.UnionWith(held);
 			on.UnionWith(down);
-			up.Clear();
-			up.UnionWith(released);
-			released.Clear();
-			foreach (string key in down)
-				if (!held.Contains(key)) released.Add(key);
 		}
 
 		internal static void Reset() {
 			held.Clear();
 			pressed.Clear();
-			released.Clear();
 			down.Clear();
-			up.Clear();
 			on.Clear();
-			clicked = mouseDown = mouseOn = mouseUp = false;
+			clicked = mouseDown = mouseOn = false;
 		}
 
 		public static bool GetKey(string name) { return on.Contains(Name(name)); }
-		public static bool GetKey(KeyCode key) { return on.Contains(Name(key)); }
 		public static bool GetKeyDown(string name) { return down.Contains(Name(name)); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(Name(key)); }
-		public static bool GetKeyUp(string name) { return up.Contains(Name(name)); }
-		public static bool GetKeyUp(KeyCode key) { return up.Contains(Name(key)); }
 
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
 		public static bool GetMouseButton(int button) { return button == 0 && mouseOn; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
 
 		static string Name(string key) { return key.Trim().ToLowerInvariant(); }
 

@@ -149,15 +149,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isPlaying {
-			get {
-				if (order != null)
-					foreach (AnimationState s in order)
-						if (s.enabled) return true;
-				return false;
-			}
-		}
-
 		public bool IsPlaying(string name) { return states != null && states.TryGetValue(name, out AnimationState s) && s.enabled; }
 
 		/// <summary>Stops the other states of its layer and plays this one at full weight (from the start unless it was playing).</summary>
@@ -172,7 +163,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void CrossFade(string animation) { CrossFade(animation, 0.3f); }
 		/// <summary>Fades this state in over fadeLength and the others of its layer out, stopping them.</summary>
 		public void CrossFade(string animation, float fadeLength) {
 			AnimationState s = this[animation];
@@ -182,8 +172,6 @@ namespace UnityEngine
 			s.FadeTo(1f, fadeLength, false);
 		}
 
-		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
-		public void Blend(string animation, float targetWeight) { Blend(animation, targetWeight, 0.3f); }
 		/// <summary>Moves the state's weight to targetWeight over fadeLength; a state blended to 0 keeps playing.</summary>
 		public void Blend(string animation, float targetWeight, float fadeLength) {
 			AnimationState s = this[animation];

@@ -21,9 +21,6 @@ namespace UnityEngine
 		public AddComponentMenu(string menuName) { }
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
-
 	/// <summary>Base of every engine object. A destroyed object compares equal to null, as in Unity.</summary>
 	public class Object
 	{
@@ -235,19 +232,11 @@ namespace UnityEngine
 				if (go.tag == tag && go.InScene && go.activeInHierarchy) return go;
 			return null;
 		}
-		public static GameObject[] FindGameObjectsWithTag(string tag) {
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject go in Engine.objects)
-				if (go.tag == tag && go.InScene && go.activeInHierarchy) found.Add(go);
-			return found.ToArray();
-		}
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 	}
 
 	public class Component : Object
@@ -265,17 +254,11 @@ namespace UnityEngine
 			get { return go.tag; }
 			set { go.tag = value; }
 		}
-		public bool CompareTag(string tag) { return go.tag == tag; }
 
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
 
 		public void SendMessage(string methodName) { go.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
 		public void BroadcastMessage(string methodName) { go.BroadcastMessage(methodName); }
 		public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter); }
@@ -286,8 +269,6 @@ namespace UnityEngine
 		public Collider collider { get { return go.collider; } }
 		public Rigidbody rigidbody { get { return go.rigidbody; } }
 		public Animation animation { get { return go.animation; } }
-		public Camera camera { get { return go.camera; } }
-		public AudioSource audio { get { return go.audio; } }
 
 		/// <summary>Engine-side set-up of a built-in component when it wakes (play on awake).</summary>
 		internal virtual void AwakeInternal() { }
@@ -305,6 +286,5 @@ namespace UnityEngine
 		internal ScriptMethods methods;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 	}
 }

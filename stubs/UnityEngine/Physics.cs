@@ -158,7 +158,6 @@ namespace UnityEngine
 		public CharacterController controller { get; private set; }
 		public Collider collider { get; private set; }
 		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
 		public Vector3 point { get; private set; }
 		public Vector3 normal { get; private set; }
 		public Vector3 moveDirection { get; private set; }
@@ -181,7 +180,6 @@ namespace UnityEngine
 		public bool useGravity { get; set; } = true;
 		public float drag { get; set; }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
 		/// <summary>Unless set, that of a solid box the size of this object's BoxCollider (a unit cube without one).</summary>
 		public Vector3 inertiaTensor {
@@ -282,7 +280,6 @@ namespace UnityEngine
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get; internal set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public static class Physics
@@ -416,31 +413,6 @@ namespace UnityEngine
 				hits.Add(hit);
 			}
 			return hits.ToArray();
-		}
-
-		/// <summary>The nearest hit of RaycastAll.</summary>
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity) {
-			hitInfo = new RaycastHit();
-			bool found = false;
-			foreach (RaycastHit hit in RaycastAll(origin, direction, maxDistance)) {
-				if (found && hit.distance >= hitInfo.distance) continue;
-				hitInfo = hit;
-				found = true;
-			}
-			return found;
-		}
-
-		/// <summary>Enabled non-trigger colliders whose box touches the sphere.</summary>
-		public static Collider[] OverlapSphere(Vector3 position, float radius) {
-			List<Collider> list = new List<Collider>();
-			foreach (Collider c in colliders) {
-				if (c.isTrigger || !c.Live) continue;
-				Bounds b = c.bounds;
-				Vector3 lo = b.min, hi = b.max, nearest = Vector3.zero;
-				for (int k = 0; k < 3; k++) nearest[k] = Mathf.Clamp(position[k], lo[k], hi[k]);
-				if ((nearest - position).sqrMagnitude <= radius * radius) list.Add(c);
-			}
-			return list.ToArray();
 		}
 
 		static bool RayBox(Vector3 origin, Vector3 dir, Bounds b, out float dist, out Vector3 normal) {

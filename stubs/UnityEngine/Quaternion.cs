@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's Quaternion (UnityEngine): rotations with Unity's conventions (left-handed, degrees, Euler order Z, X, Y). Not the real engine.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -90,25 +89,9 @@ namespace UnityEngine
 			return Normalized(q);
 		}
 
-		public static Quaternion FromToRotation(Vector3 from, Vector3 to) {
-			Vector3 axis = Vector3.Cross(from, to);
-			float angle = Vector3.Angle(from, to);
-			if (axis.sqrMagnitude < 1e-12f) {
-				if (angle < 90f) return identity;
-				axis = Vector3.Cross(from, Math.Abs(from.normalized.x) < 0.9f ? Vector3.right : Vector3.up);
-			}
-			return AngleAxis(angle, axis);
-		}
-
 		public static Quaternion Inverse(Quaternion q) {
 			float n = Dot(q, q);
 			return n < 1e-12f ? identity : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
-		}
-
-		/// <summary>Angle in degrees between two rotations.</summary>
-		public static float Angle(Quaternion a, Quaternion b) {
-			float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
 		}
 
 		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) {
@@ -140,19 +123,6 @@ namespace UnityEngine
 			Vector3 u = new Vector3(q.x, q.y, q.z);
 			Vector3 t = Vector3.Cross(u, v) * 2f;
 			return v + t * q.w + Vector3.Cross(u, t);
-		}
-
-		/// <summary>Equal when their dot product is above 0.999999, as in Unity.</summary>
-		public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f; }
-		public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-		public override bool Equals(object other) {
-			return other is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-		}
-		public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
-
-		public override string ToString() {
-			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
 		}
 	}
 }

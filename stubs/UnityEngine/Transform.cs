@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine): Transform, the position, rotation, scale and hierarchy of an object. Not the real engine.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		Vector3 localPos = Vector3.zero;
 		Quaternion localRot = Quaternion.identity;
@@ -37,10 +36,6 @@ namespace UnityEngine
 			get { return parentValue == null ? localScl : Vector3.Scale(parentValue.lossyScale, localScl); }
 		}
 
-		public Vector3 eulerAngles {
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
 		public Vector3 localEulerAngles {
 			get { return localRot.eulerAngles; }
 			set { localRot = Quaternion.Euler(value); }
@@ -51,7 +46,6 @@ namespace UnityEngine
 			set { rotation = Quaternion.LookRotation(value); }
 		}
 		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		/// <summary>Setting the parent keeps the world position, rotation and scale.</summary>
 		public Transform parent {
@@ -103,9 +97,6 @@ namespace UnityEngine
 		}
 		public Transform FindChild(string name) { return Find(name); }
 
-		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
 			Vector3 dir = worldPosition - position;
@@ -121,13 +112,6 @@ namespace UnityEngine
 			Vector3 v = Quaternion.Inverse(localRot) * (p - localPos);
 			return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
 		}
-		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
-
-		/// <summary>Moves along the object's own axes.</summary>
-		public void Translate(Vector3 translation) { position += TransformDirection(translation); }
-		/// <summary>Rotates about the object's own axes by Euler angles in degrees.</summary>
-		public void Rotate(Vector3 eulerAngles) { localRot = localRot * Quaternion.Euler(eulerAngles); }
 
 		static float Div(float a, float b) { return b == 0f ? a : a / b; }
 	}

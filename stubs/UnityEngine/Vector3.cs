@@ -9,7 +9,6 @@ namespace UnityEngine
 		public float x, y, z;
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
 		public float this[int index] {
 			get {
@@ -35,9 +34,7 @@ namespace UnityEngine
 		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
 		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
@@ -51,7 +48,6 @@ namespace UnityEngine
 		}
 
 		public void Normalize() { this = normalized; }
-		public void Scale(Vector3 s) { x *= s.x; y *= s.y; z *= s.z; }
 
 		public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 		public static Vector3 Cross(Vector3 a, Vector3 b) {
@@ -72,17 +68,6 @@ namespace UnityEngine
 			float m = d.magnitude;
 			if (m <= maxDistanceDelta || m == 0f) return target;
 			return current + d / m * maxDistanceDelta;
-		}
-
-		public static Vector3 Project(Vector3 v, Vector3 onNormal) {
-			float n = Dot(onNormal, onNormal);
-			return n < float.Epsilon ? zero : onNormal * (Dot(v, onNormal) / n);
-		}
-
-		/// <summary>Angle in degrees (0..180) between two directions.</summary>
-		public static float Angle(Vector3 from, Vector3 to) {
-			float d = Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f);
-			return (float)Math.Acos(d) * Mathf.Rad2Deg;
 		}
 
 		public static Vector3 ClampMagnitude(Vector3 v, float maxLength) {

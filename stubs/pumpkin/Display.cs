@@ -19,7 +19,6 @@ namespace pumpkin.display {
 		public float y;
 		public float scaleX = 1f;
 		public float scaleY = 1f;
-		public bool mouseEnabled = true;
 
 		public DisplayObject() {
 			name = "instance" + (++instanceCount);
@@ -52,10 +51,6 @@ namespace pumpkin.display {
 	public class DisplayObjectContainer : DisplayObject {
 		readonly List<DisplayObject> children = new List<DisplayObject>();
 
-		public int numChildren {
-			get { return children.Count; }
-		}
-
 		/// <summary>Adds on top; a child that has a parent is taken from it first.</summary>
 		public DisplayObject addChild(DisplayObject child) {
 			return addChildAt(child, int.MaxValue);
@@ -80,15 +75,6 @@ namespace pumpkin.display {
 
 		public DisplayObject getChildAt(int index) {
 			return children[index];
-		}
-
-		public bool contains(DisplayObject child) {
-			for (DisplayObject o = child; o != null; o = o.parent) {
-				if (o == this) {
-					return true;
-				}
-			}
-			return false;
 		}
 
 		/// <summary>
