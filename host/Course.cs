@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Builds, in code, the objects a scene file would hold: the persistent objects, and one short
-/// straight course along +z that every level name gets (see notes/setup-host.md for the z positions).
+/// straight course along +z that every level name gets.
 /// </summary>
 public static class Course
 {
@@ -87,7 +87,9 @@ public static class Course
             "SlideCamera", "SuperRunCamera", "InterpolateCamera", "RespawnCamera" };
         fsm.startState = (int)FR2_CameraManager.CamStates.slideshow;
         cam.AddComponent<FR2_CameraManager>();
-        cam.AddComponent<FR2_CameraStates>();
+        FR2_CameraStates states = cam.AddComponent<FR2_CameraStates>();
+        states.happySourceOffset = new Vector3(3, 1.6f, 3.5f);
+        states.happyTargetOffset = new Vector3(0, 1.2f, 0);
         Sounds(cam.AddComponent<FR2_SoundsManager>());
         cam.AddComponent<FollowCharacter>();
         cam.AddComponent<InterpolateState>();
@@ -153,6 +155,7 @@ public static class Course
 
         Ground("groundC", -2.5f, 137.5f, 85);
         AddBonus("pack_1", Bonus.BonusTypes.pack, -2, 100);
+        AddBonus("money_2", Bonus.BonusTypes.money, -2, 103);
         Trigger("superRun", new Vector3(0, -1, 105), new Vector3(8, 4, 2), "OnSuperRunTrigger");
         Trigger("superJump", new Vector3(0, -1, 115), new Vector3(8, 4, 2), "OnSuperJumpTrigger");
         AddBonus("pack_2", Bonus.BonusTypes.pack, -2, 140);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -125,7 +126,7 @@ public static class Host
         return true;
     }
 
-    /// <summary>One line: interface state, game state, score, time left, camera, pause, player, level.</summary>
+    /// <summary>One line: interface state, game state, score, time left, camera, pause, player, level, sounds heard, player's pose.</summary>
     public static string State()
     {
         FR2_Interface ui = GameObject.FindGameObjectWithTag("Interface").GetComponent<FR2_Interface>();
@@ -139,9 +140,37 @@ public static class Host
         }
         string uiState = ui.PlayerData == null ? "-" : ui.State + 2 >= 0 && ui.State + 2 < interfaceStates.Length ? interfaceStates[ui.State + 2] : ui.State.ToString();
         return string.Format(CultureInfo.InvariantCulture,
-            "state: interface {0}, game {1}, score {2}, time left {3:0.0}, camera {4}, paused {5}, player {6}, level {7}",
+            "state: interface {0}, game {1}, score {2}, time left {3:0.0}, camera {4}, paused {5}, player {6}, level {7}, sounds {8}, pose {9}",
             uiState, game.GameState, game.Score, game.GameplayTime, camera,
-            TimeManager.Instance.MasterSource.IsPaused ? "yes" : "no", player, Application.loadedLevelName);
+            TimeManager.Instance.MasterSource.IsPaused ? "yes" : "no", player, Application.loadedLevelName, Sounds(), Pose());
+    }
+
+    /// <summary>The clips of the audio sources heard now, persistent ones first; "-" for none.</summary>
+    static string Sounds()
+    {
+        List<string> clips = new List<string>();
+        foreach (string root in new[] { "Persistent", "LevelRoot" }) {
+            foreach (AudioSource source in GameObject.Find(root).GetComponentsInChildren<AudioSource>()) {
+                if (source.isPlaying && !source.mute) {
+                    clips.Add(source.clip.name);
+                }
+            }
+        }
+        return clips.Count == 0 ? "-" : string.Join(" ", clips);
+    }
+
+    /// <summary>The player's animation clips playing now; "-" for none.</summary>
+    static string Pose()
+    {
+        List<string> clips = new List<string>();
+        if (Course.Player != null) {
+            foreach (AnimationState state in Course.Player.GetComponent<Animation>()) {
+                if (state.enabled && state.weight > 0f) {
+                    clips.Add(state.name);
+                }
+            }
+        }
+        return clips.Count == 0 ? "-" : string.Join(" ", clips);
     }
 
     static void ShowRequests()

@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Plays the game's audio sources while sounds are on, and its music source while music is on.
-/// Turning either off stops what is playing; turning it back on restarts the looping sounds and
-/// the music that were stopped that way.
+/// Turning either off mutes what it plays; the game's own Stop calls keep working meanwhile, so
+/// turning it back on brings back only what still plays.
 /// </summary>
 public class SoundsManager : MonoBehaviour {
 	protected static SoundsManager instance;
@@ -14,33 +14,17 @@ public class SoundsManager : MonoBehaviour {
 	protected bool soundsActive = true;
 	protected bool musicActive = true;
 	protected List<AudioSource> playedSources = new List<AudioSource>();
-	protected List<AudioSource> mutedLoopSources = new List<AudioSource>();
 	protected AudioSource musicSource;
-	protected bool musicMuted;
 
 	public static SoundsManager Instance { get { return instance; } }
 
 	public bool SoundsActive {
 		get { return soundsActive; }
 		set {
-			if (soundsActive == value) {
-				return;
-			}
 			soundsActive = value;
-			if (soundsActive) {
-				foreach (AudioSource source in mutedLoopSources) {
-					source.Play();
-				}
-				mutedLoopSources.Clear();
-			} else {
-				foreach (AudioSource source in playedSources) {
-					if (source.isPlaying) {
-						source.Stop();
-						if (source.loop) {
-							mutedLoopSources.Add(source);
-						}
-					}
-				}
+			playedSources.RemoveAll(source => source == null);
+			foreach (AudioSource source in playedSources) {
+				source.mute = !soundsActive;
 			}
 		}
 	}
@@ -48,21 +32,9 @@ public class SoundsManager : MonoBehaviour {
 	public bool MusicActive {
 		get { return musicActive; }
 		set {
-			if (musicActive == value) {
-				return;
-			}
 			musicActive = value;
-			if (musicSource == null) {
-				return;
-			}
-			if (musicActive) {
-				if (musicMuted) {
-					musicSource.Play();
-				}
-				musicMuted = false;
-			} else if (musicSource.isPlaying) {
-				musicSource.Stop();
-				musicMuted = true;
+			if (musicSource != null) {
+				musicSource.mute = !musicActive;
 			}
 		}
 	}
@@ -75,33 +47,19 @@ public class SoundsManager : MonoBehaviour {
 		if (!playedSources.Contains(source)) {
 			playedSources.Add(source);
 		}
-		if (soundsActive) {
-			source.Play();
-		} else if (source.loop && !mutedLoopSources.Contains(source)) {
-			mutedLoopSources.Add(source);
-		}
+		source.mute = !soundsActive;
+		source.Play();
 	}
 
 	public void PlayMusicSource(AudioSource source) {
 		musicSource = source;
-		musicMuted = !musicActive;
-		if (musicActive) {
-			source.Play();
-		}
+		source.mute = !musicActive;
+		source.Play();
 	}
 
 	private void StopMusicSource() {
 		if (musicSource != null) {
 			musicSource.Stop();
 		}
-		musicMuted = false;
-	}
-
-	/// <summary>
-	/// The level's sources go with the old scene; the music source is kept.
-	/// </summary>
-	private void OnLoadNewLevel() {
-		playedSources.Clear();
-		mutedLoopSources.Clear();
 	}
 }

@@ -12,13 +12,6 @@ public class EndTests
             "press space", "frames 830", "press space", "frames 130");
     }
 
-    static FR2_CameraManager.CamStates Camera => GameObject.FindGameObjectWithTag("MainCamera").GetComponent<FR2_CameraManager>().CamState;
-
-    static bool Sounding(string clip)
-    {
-        return Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Any(s => s.isPlaying && s.clip.name == clip);
-    }
-
     // Job 7
     [Fact]
     public void Finish_gives_happy_camera_pose_and_jingle_then_a_saved_reward_page_whose_continue_loads_the_next_level()
@@ -26,18 +19,18 @@ public class EndTests
         Play.Start();
         Play.Do("frames 5", "click btPlaySP", "frames 60");
         RunToFinish();
-        Assert.Equal(FR2_CameraManager.CamStates.happy, Camera);
-        Assert.True(Play.Player.GetComponent<Animation>().IsPlaying("Happy"));
-        Assert.True(Sounding("posJingle"));
+        Assert.Equal(FR2_CameraManager.CamStates.happy, Play.Camera);
+        Assert.Matches("sounds .*posJingle.*, pose .*Happy", Host.State());
+        Assert.True(GameObject.FindGameObjectWithTag("MainCamera").transform.position.z > Play.Player.transform.position.z + 3);
         Play.Do("frames 180");
         Assert.Equal(FR2_Interface.RewardPage, Play.Interface.State);
-        Assert.Equal(new[] { "3000", "2:02", "2440", "2000", "7440" },
+        Assert.Equal(new[] { "3400", "2:02", "2440", "2000", "7840" },
             new[] { "tfCurrentScore", "tfTimeSavedTime", "tfTimeSavedScore", "tfGiftBoxScore", "tfTotalScore" }.Select(Play.Shown));
-        Assert.Contains("cl=i:1\nts=i:7440\nbs=i:7440", File.ReadAllText(Play.PrefsFile));
+        Assert.Contains("cl=i:1\nts=i:7840\nbs=i:7840", File.ReadAllText(Play.PrefsFile));
         Play.Do("click btContinue", "frames 10");
         Assert.Contains("interface IngamePage", Host.State());
         Assert.Contains("level level_2", Host.State());
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     // Job 7
@@ -53,12 +46,12 @@ public class EndTests
         Play.Do("frames 180", "click btContinue", "frames 2");
         Assert.Equal(FR2_Interface.FinalRewardPage, Play.Interface.State);
         Assert.Equal("All levels completed!", Play.Shown("tfLevelLabel"));
-        Assert.Equal("57240", Play.Shown("tfTotalScore")); // 50000 saved + 3000 + 112 s * 20 + 2000
+        Assert.Equal("57640", Play.Shown("tfTotalScore")); // 50000 saved + 3400 + 112 s * 20 + 2000
         Assert.Contains("cl=i:0\nts=i:0\nbs=i:60000", File.ReadAllText(prefs));
         Play.Do("click btPlayAgain", "frames 2");
         Assert.Equal(FR2_Interface.StartPage, Play.Interface.State);
         Assert.False(Play.Visible("btContinueSP"));
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     // Job 8
@@ -68,18 +61,18 @@ public class EndTests
         Play.StartPlaying();
         Play.Do("hold up", "frames 40", "release up", "press y", "frames 3");
         Assert.Equal("Hurry up!", Play.Shown("tfText"));
-        Assert.True(Sounding("hurryUp"));
-        Assert.Equal(Color.red, Play.Interface.Ingame.getChildByName<pumpkin.display.MovieClip>("mcTime").getChildByName<pumpkin.text.TextField>("tfTime").textFormat.color);
+        Assert.True(Play.Sounding("hurryUp"));
+        Host.Run("stage");
+        Assert.Matches("tfTime: .* color RGBA\\(1.000, 0.000, 0.000, 1.000\\)", Play.Log);
         Play.Do("frames 300");
-        Assert.Contains("game HappySad", Host.State());
-        Assert.True(Play.Player.GetComponent<Animation>().IsPlaying("Sad"));
+        Assert.Matches("game HappySad, .*, pose .*Sad", Host.State());
         Play.Do("frames 200");
         Assert.Equal(FR2_Interface.NegRewardPage, Play.Interface.State);
         Assert.Equal("200", Play.Shown("tfTotalScore"));
         Play.Do("click btTryAgain", "frames 2");
         Assert.Contains("interface IngamePage, game Running, score 0, time left 125.0", Host.State());
         Assert.Contains("player (0.00, 0.00, 0.00)", Host.State());
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     // Job 9
@@ -88,7 +81,7 @@ public class EndTests
     {
         Play.StartPlaying();
         Play.Do("press 5", "frames 2", "click btPause", "frames 1");
-        var flyer = (pumpkin.display.MovieClip)Play.Interface.Ingame.getChildAt(0);
+        var flyer = Play.Interface.Ingame.getChildByName<pumpkin.display.MovieClip>("mcSvolazChristmas");
         (int frame, float time) = (flyer.currentFrame, Play.Game.GameplayTime);
         Play.Do("frames 30");
         Assert.Equal("Paused", Play.Shown("tfPopup"));
@@ -103,7 +96,7 @@ public class EndTests
         Play.Do("focus off", "frames 1");
         Assert.Equal("Paused", Play.Shown("tfPopup"));
         Assert.Contains("paused yes", Host.State());
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     // Job 9
@@ -124,26 +117,36 @@ public class EndTests
         Assert.Equal(FR2_Interface.StartPage, Play.Interface.State);
         Assert.True(Play.Visible("btPlaySP"));
         Assert.Contains("paused no", Host.State());
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     // Job 10
     [Fact]
-    public void Sound_buttons_stop_and_restart_music_ambient_and_effects()
+    public void Sound_buttons_silence_music_ambient_and_effects_and_bring_back_only_what_still_plays()
     {
         string prefs = Path.GetTempFileName();
         File.WriteAllText(prefs, "cl=i:1\n");
         Play.Start("--prefs", prefs);
         Play.Do("frames 5", "click btContinueSP", "frames 60", "press space", "frames 2");
-        Assert.True(Sounding("ingameMusic") && Sounding("rain"));
+        Assert.True(Play.Sounding("ingameMusic") && Play.Sounding("rain"));
         Play.Do("click btSoundOn", "frames 1", "hold up", "frames 30");
         Assert.Equal("200", Play.Shown("tfScore"));
         Assert.False(SoundsManager.Instance.SoundsActive || SoundsManager.Instance.MusicActive);
-        Assert.False(Sounding("ingameMusic") || Sounding("rain") || Sounding("bonusMoney"));
+        Assert.False(Play.Sounding("ingameMusic") || Play.Sounding("rain") || Play.Sounding("bonusMoney"));
         Assert.True(Play.Visible("btSoundOff"));
         Play.Do("click btSoundOff", "frames 1");
-        Assert.True(Sounding("ingameMusic") && Sounding("rain"));
+        Assert.True(Play.Sounding("ingameMusic") && Play.Sounding("rain"));
         Assert.True(Play.Visible("btSoundOn"));
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.Do("click btSoundOn", "frames 1", "click btQuit", "frames 1", "click btYes", "frames 5", "click btSoundOff", "frames 1");
+        Assert.True(Play.Sounding("interfaceMusic"));
+        Assert.False(Play.Sounding("rain") || Play.Sounding("ingameMusic"));
+
+        Play.StartPlaying();
+        Play.Do("hold up", "frames 45", "press space", "frames 80", "press space", "frames 300", "click btSoundOn", "frames 100");
+        Assert.Contains("camera slide", Host.State());
+        Play.Do("frames 100", "click btSoundOff", "frames 1");
+        Assert.False(Play.Sounding("slide"));
+        Assert.True(Play.Sounding("ingameMusic"));
+        Play.NoErrors();
     }
 }

@@ -24,21 +24,6 @@ public class MenuTests
         return MovieClipOverlayCameraBehaviour.instance.stage.Describe().Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(name + " "));
     }
 
-    static bool MenuMusicPlays()
-    {
-        return GameObject.FindGameObjectWithTag("Interface").GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.clip.name == "interfaceMusic");
-    }
-
-    static FR2_CameraManager.CamStates Camera()
-    {
-        return GameObject.FindGameObjectWithTag("MainCamera").GetComponent<FR2_CameraManager>().CamState;
-    }
-
-    static void NoErrors()
-    {
-        Assert.DoesNotContain("ERROR", Play.Log);
-    }
-
     // Job 1
     [Fact]
     public void First_frame_opens_the_start_page_over_the_slideshow_with_music()
@@ -48,9 +33,9 @@ public class MenuTests
         Assert.Equal(FR2_Interface.StartPage, Play.Interface.State);
         Assert.True(Play.Visible("btPlaySP"));
         Assert.Equal("Play", Play.Shown("tfLabel"));
-        Assert.Equal(FR2_CameraManager.CamStates.slideshow, Camera());
-        Assert.True(MenuMusicPlays());
-        NoErrors();
+        Assert.Equal(FR2_CameraManager.CamStates.slideshow, Play.Camera);
+        Assert.True(Play.Sounding("interfaceMusic"));
+        Play.NoErrors();
     }
 
     // Job 2
@@ -68,16 +53,16 @@ public class MenuTests
         Assert.Contains("cl=i:0", File.ReadAllLines(prefs));
         Assert.Contains("ts=i:0", File.ReadAllLines(prefs));
         Assert.True(Play.Visible("btPlayTutorial"));
-        Assert.False(MenuMusicPlays());
+        Assert.False(Play.Sounding("interfaceMusic"));
         Play.Do("frames 59");
         Assert.Equal(125f, Play.Game.GameplayTime);
         Play.Do(close, "frames 30");
         Assert.False(Play.Visible("btPlayTutorial"));
-        Assert.Equal(FR2_CameraManager.CamStates.follow, Camera());
+        Assert.Equal(FR2_CameraManager.CamStates.follow, Play.Camera);
         Assert.InRange(Play.Game.GameplayTime, 124f, 124.9f);
         Assert.Equal("0", Play.Shown("tfScore"));
         Assert.Equal("1", Play.Shown("tfLevel"));
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 3
@@ -98,7 +83,7 @@ public class MenuTests
         Assert.True(Play.Game.GameplayTime < 125f);
         Assert.Equal("7440", Play.Shown("tfScore"));
         Assert.Equal("2", Play.Shown("tfLevel"));
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 11
@@ -115,13 +100,7 @@ public class MenuTests
         Play.Do("click mcLangFlags", "frames 1");
         Assert.Equal("Gioca", Play.Shown("tfLabel"));
         Assert.EndsWith("\"EN\"", Line("mcLangFlags"));
-        NoErrors();
-
-        Play.Start();
-        Play.Do("frames 1");
-        Assert.False(Play.Visible("mcLangFlags"));
-        Assert.Equal("Play", Play.Shown("tfLabel"));
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 12
@@ -144,7 +123,7 @@ public class MenuTests
         Assert.True(Play.Interface.InputEnabled);
         Play.Do("click btPlaySP", "frames 1");
         Assert.Equal(FR2_Interface.IngamePage, Play.Interface.State);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 13
@@ -158,7 +137,7 @@ public class MenuTests
         Assert.Equal(2, WebPage.Requests.Count(r => r == PublisherPage));
         Play.Do("click btPlaySP", "frames 1", "click mcNorronorLogo", "frames 1");
         Assert.Equal(2, WebPage.Requests.Count(r => r == PublisherPage));
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 14
@@ -169,16 +148,16 @@ public class MenuTests
         Play.StartPlaying("--prefs", prefs);
         Play.Do("hold up", "frames 45", "press space", "frames 80", "press space", "frames 830", "press space", "frames 400");
         Assert.Equal(FR2_Interface.RewardPage, Play.Interface.State);
-        Assert.Equal(new[] { "cl=i:1", "ts=i:7440", "bs=i:7440" }, File.ReadAllLines(prefs));
+        Assert.Equal(new[] { "cl=i:1", "ts=i:7840", "bs=i:7840" }, File.ReadAllLines(prefs));
 
         Play.Start("--prefs", prefs);
         Play.Do("frames 5");
         Assert.True(Play.Visible("btContinueSP"));
-        Assert.Equal(7440, Play.Game.Score);
+        Assert.Equal(7840, Play.Game.Score);
         Play.Do("click btContinueSP", "frames 5", "press space", "frames 2");
         Assert.Equal("level_2", Application.loadedLevelName);
-        Assert.Equal("7440", Play.Shown("tfScore"));
-        NoErrors();
+        Assert.Equal("7840", Play.Shown("tfScore"));
+        Play.NoErrors();
     }
 
     // Job 16
@@ -190,12 +169,12 @@ public class MenuTests
         Assert.Contains("call norronorInit(GameManagers, OnPortalReady)", WebPage.Requests);
         Assert.False(Play.Visible("btPlaySP"));
         Assert.Equal(FR2_GameManager.GameStates.WaitStart, Play.Game.GameState);
-        Assert.False(MenuMusicPlays());
+        Assert.False(Play.Sounding("interfaceMusic"));
         Play.Do("frames 1");
         Assert.True(Play.Visible("btPlaySP"));
         Assert.Equal(FR2_Interface.StartPage, Play.Interface.State);
-        Assert.True(MenuMusicPlays());
-        NoErrors();
+        Assert.True(Play.Sounding("interfaceMusic"));
+        Play.NoErrors();
     }
 
     [Fact]
@@ -210,7 +189,7 @@ public class MenuTests
         data.SetTotalScore(100);
         data.Save();
         Assert.Equal(new[] { "cl=i:0", "ts=i:100", "bs=i:12000" }, File.ReadAllLines(prefs));
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -240,7 +219,7 @@ public class MenuTests
         Assert.Equal("en", Localizations.Instance.CheckValidLanguage(null));
         Assert.False(Play.Visible("mcLangFlags"));
         Assert.Equal("Play", Play.Shown("tfLabel"));
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -260,6 +239,6 @@ public class MenuTests
         Assert.Equal(FR2_Interface.IngamePage, Play.Interface.State);
         Assert.Equal("level_christmas", Application.loadedLevelName);
         Assert.Equal(0, Play.Interface.PlayerData.GetCurrentLevel());
-        NoErrors();
+        Play.NoErrors();
     }
 }

@@ -57,6 +57,20 @@ static class Play
     public static FR2_Interface Interface => Get<FR2_Interface>("Interface");
     public static FR2_GameManager Game => Get<FR2_GameManager>("GameManagers");
     public static GameObject Player => GameObject.FindGameObjectWithTag("Player");
+    public static FR2_CameraManager.CamStates Camera => Get<FR2_CameraManager>("MainCamera").CamState;
+
+    /// <summary>Whether a sound of that clip is heard now, as the state line lists it.</summary>
+    public static bool Sounding(string clip)
+    {
+        string state = Host.State();
+        int from = state.IndexOf(", sounds ") + 9;
+        return state.Substring(from, state.IndexOf(", pose ") - from).Split(' ').Contains(clip);
+    }
+
+    public static void NoErrors()
+    {
+        Assert.DoesNotContain("ERROR", Log);
+    }
 
     /// <summary>From a fresh start: Play on the start page, then close the tutorial with space.</summary>
     public static void StartPlaying(params string[] args)

@@ -26,9 +26,9 @@ public class RulesTests
         Play.Do("press t", "frames 1");
         Assert.InRange(Play.Game.GameplayTime, 599.9f, 600f);
         Play.Do("press m", "frames 1");
-        var music = Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Single(s => s.isPlaying && s.clip.name == "ingameMusic");
+        var music = GameObject.FindGameObjectWithTag("MainCamera").GetComponentsInChildren<AudioSource>().Single(s => s.isPlaying && s.clip.name == "ingameMusic");
         Assert.Equal(0f, music.volume);
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     // Job 15
@@ -47,7 +47,7 @@ public class RulesTests
         Assert.Equal(39.25f, Play.Player.transform.position.x, 0.01f);
         Play.Do("press 0", "frames 1");
         Assert.Equal(FR2_Interface.RewardPage, Play.Interface.State);
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     class Door : IStateable
@@ -121,7 +121,7 @@ public class RulesTests
         Assert.Equal("Paused", Play.Shown("tfPopup"));
         Play.Do("click btPlayPopup", "frames 1");
         Assert.Contains("camera follow, paused no", Host.State());
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     [Fact]
@@ -130,10 +130,10 @@ public class RulesTests
         Play.Start();
         Play.Do(ToLedgeJump);
         Play.Do("frames 640", "press 0", "frames 1");
-        Assert.Equal(new[] { "1900", "2540", "4440" }, new[] { "tfCurrentScore", "tfTimeSavedScore", "tfTotalScore" }.Select(Play.Shown));
+        Assert.Equal(new[] { "2300", "2540", "4840" }, new[] { "tfCurrentScore", "tfTimeSavedScore", "tfTotalScore" }.Select(Play.Shown));
         Assert.Null(Play.Shown("tfGiftBoxScore"));
         Assert.Equal("Take all 3 gift packs for a 2000 bonus!", Play.Shown("tfGiftBoxScoreText"));
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     [Fact]
@@ -147,7 +147,7 @@ public class RulesTests
         Play.Do("frames 30");
         Assert.InRange(Play.Game.GameplayTime, 14f, 15f);
         Assert.Contains("interface IngamePage, game Running", Host.State());
-        Assert.DoesNotContain("ERROR", Play.Log);
+        Play.NoErrors();
     }
 
     [Fact]

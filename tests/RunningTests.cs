@@ -2,14 +2,13 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Running the course: moves, camera, bonuses and hazards (z positions and frames as in notes/setup-host.md).</summary>
+/// <summary>Running the course: moves, camera, bonuses and hazards.</summary>
 public class RunningTests
 {
     static PlayerKinematics Kin => Play.Player.GetComponent<PlayerKinematics>();
     static PlayerAnimations.AnimState Pose => Play.Player.GetComponent<PlayerAnimations>().FSMState;
     static Vector3 Pos => Play.Player.transform.position;
     static Transform Cam => GameObject.FindGameObjectWithTag("MainCamera").transform;
-    static FR2_CameraManager.CamStates View => Cam.GetComponent<FR2_CameraManager>().CamState;
 
     static bool Clip(string name) => Play.Player.GetComponent<Animation>().IsPlaying(name);
     static Obstacle Tile(int n) => GameObject.Find("tile" + n).GetComponent<Obstacle>();
@@ -24,7 +23,6 @@ public class RunningTests
         Play.Do("hold up");
     }
 
-    static void NoErrors() => Assert.DoesNotContain("ERROR", Play.Log);
 
     // Job 4
     [Fact]
@@ -43,7 +41,7 @@ public class RunningTests
         Assert.True(Kin.IsOnGround);
         Play.Do("press space", "frames 10");
         Assert.True(Pos.y > 0.3f);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 4
@@ -68,7 +66,7 @@ public class RunningTests
         Assert.Equal(PlayerAnimations.AnimState.Land, Pose);
         Assert.True(Clip("RollToRun"));
         Assert.True(Pos.y < 0.2f);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 4
@@ -78,17 +76,17 @@ public class RunningTests
         RunFrom(0, 64);
         Play.Do("frames 30");
         Assert.True(Kin.IsSliding);
-        Assert.Equal(FR2_CameraManager.CamStates.interpolate, View);
+        Assert.Equal(FR2_CameraManager.CamStates.interpolate, Play.Camera);
         Play.Do("frames 30");
-        Assert.Equal(FR2_CameraManager.CamStates.slide, View);
+        Assert.Equal(FR2_CameraManager.CamStates.slide, Play.Camera);
         Assert.Equal(PlayerAnimations.AnimState.Slide, Pose);
         Play.Do("frames 40");
         Assert.Equal(PlayerAnimations.AnimState.SlideHit, Pose);
         Play.Do("frames 60");
         Assert.False(Kin.IsSliding);
         Play.Do("release up", "frames 60");
-        Assert.Equal(FR2_CameraManager.CamStates.follow, View);
-        NoErrors();
+        Assert.Equal(FR2_CameraManager.CamStates.follow, Play.Camera);
+        Play.NoErrors();
     }
 
     // Job 4
@@ -100,7 +98,7 @@ public class RunningTests
         Assert.True(Kin.IsSuperRunning);
         Assert.Equal(PlayerAnimations.AnimState.SuperRun, Pose);
         Play.Do("frames 29");
-        Assert.Equal(FR2_CameraManager.CamStates.superRun, View);
+        Assert.Equal(FR2_CameraManager.CamStates.superRun, Play.Camera);
         float z = Pos.z;
         Play.Do("press space", "frames 3");
         Assert.True(Kin.IsSuperJump);
@@ -110,8 +108,8 @@ public class RunningTests
         Play.Do("frames 40");
         Assert.True(Kin.IsOnGround);
         Assert.False(Kin.IsSuperRunning);
-        Assert.Equal(FR2_CameraManager.CamStates.follow, View);
-        NoErrors();
+        Assert.Equal(FR2_CameraManager.CamStates.follow, Play.Camera);
+        Play.NoErrors();
     }
 
     // Job 4
@@ -126,7 +124,7 @@ public class RunningTests
         Assert.True(Pos.x < -0.5f);
         Assert.InRange(Pos.x - Course.MovingPlatform.transform.position.x, offset - 0.05f, offset + 0.05f);
         Assert.Contains("OnPlayerOnPlatform", Play.Log);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 4
@@ -148,7 +146,7 @@ public class RunningTests
         Play.Do("frames 30");
         Assert.True(Cam.position.y - Pos.y > height + 0.05f);
         Assert.InRange(Cam.position.y - Pos.y, 2.6f, 3.0f);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 5
@@ -169,7 +167,7 @@ public class RunningTests
         Assert.InRange(Play.Game.GameplayTime - time, 14.5f, 15f);
         Assert.Equal("+ 15''", Play.Shown("tfText"));
         Assert.True(Exists("FxTime(Clone)"));
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 5
@@ -180,7 +178,7 @@ public class RunningTests
         Play.Do("frames 10");
         Vector3 view = Cam.position;
         Play.Do("frames 1");
-        Assert.Equal(FR2_CameraManager.CamStates.trick, View);
+        Assert.Equal(FR2_CameraManager.CamStates.trick, Play.Camera);
         Assert.True((Cam.position - view).magnitude < 0.3f);
         Assert.Equal(PlayerAnimations.AnimState.Trick, Pose);
         Assert.Equal("500", Play.Shown("tfScore"));
@@ -189,9 +187,9 @@ public class RunningTests
         Play.Do("frames 40");
         Assert.Equal(z, Pos.z);
         Play.Do("frames 60");
-        Assert.NotEqual(FR2_CameraManager.CamStates.trick, View);
+        Assert.NotEqual(FR2_CameraManager.CamStates.trick, Play.Camera);
         Assert.True(Pos.z > z + 3);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 5
@@ -214,16 +212,14 @@ public class RunningTests
         Assert.False(Play.Game.IsSpecialMode);
         Assert.False(Play.Visible("mcSantaBar"));
         Assert.False(GameObject.Find("hat").renderer.enabled);
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
     public void Special_mode_doubles_money_and_trick_scores_and_a_second_pack_restarts_its_time()
     {
         RunFrom(-2, 97);
-        Play.Do("frames 15");
-        Play.Player.transform.position = new Vector3(0, 0, 4);
-        Play.Do("frames 15");
+        Play.Do("frames 40");
         Assert.Equal(1000, Play.Game.Score);
         Assert.True(Exists("FxMoneyAlternate(Clone)"));
         Play.Player.transform.position = new Vector3(0, 0, 57);
@@ -233,7 +229,7 @@ public class RunningTests
         Play.Do("frames 15");
         Assert.Equal(2600, Play.Game.Score);
         Assert.InRange(Play.Game.SpecialModeTimer, 18.5f, 19f);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 6
@@ -252,7 +248,7 @@ public class RunningTests
         Assert.Equal(Obstacle.State.Inactive, Tile(3).CurrentState);
         Play.Do("click btQuit", "frames 2", "click btYes", "frames 2");
         Assert.All(new[] { Tile(1), Tile(2), Tile(3) }, t => Assert.Equal(Obstacle.State.Active, t.CurrentState));
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 6
@@ -271,7 +267,7 @@ public class RunningTests
         Assert.True(GameObject.Find("glass").collider.enabled);
         Assert.Null(piece.rigidbody);
         Assert.Equal(new Vector3(-1.5f, 0, 0), piece.transform.localPosition);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 6
@@ -288,7 +284,7 @@ public class RunningTests
         Play.Do("frames 115");
         Assert.InRange(Pos.z, 244, 246);
         Assert.Equal(250f, barrel.transform.position.z);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 6
@@ -308,7 +304,7 @@ public class RunningTests
         Assert.False(snow.isPlaying);
         Play.Do("frames 50");
         Assert.True(snow.isPlaying);
-        NoErrors();
+        Play.NoErrors();
     }
 
     // Job 6
@@ -324,10 +320,10 @@ public class RunningTests
         Assert.InRange(Pos.z, 244, 245.5f);
         Assert.InRange(time - Play.Game.GameplayTime, 5f, 5.2f);
         Assert.Equal("-5''", Play.Shown("tfText"));
-        Assert.Equal(FR2_CameraManager.CamStates.follow, View);
+        Assert.Equal(FR2_CameraManager.CamStates.follow, Play.Camera);
         Play.Do("frames 60");
         Assert.False(Play.Visible("mcBlackFadeSprite"));
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -349,7 +345,7 @@ public class RunningTests
         RunFrom(-2, 177);
         Play.Do("frames 22", "release up", "frames 53", "press space", "frames 10");
         Assert.True(Pos.y > -1.9f);
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -363,7 +359,7 @@ public class RunningTests
         Play.Do("frames 2", "press space", "frames 20", "press space", "frames 6");
         Assert.True(Kin.IsVaulting);
         Assert.Equal(0f, Pos.y);
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -381,7 +377,7 @@ public class RunningTests
         Play.Do("frames 60");
         Assert.False(Kin.IsGrabbing);
         Assert.InRange(Pos.y, 2.45f, 2.6f);
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -399,7 +395,7 @@ public class RunningTests
         Play.Do("frames 100", "hold up", "frames 2", "press space", "frames 56");
         Assert.True(Clip("LandToRun"));
         Assert.False(Clip("RollToRun"));
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -409,7 +405,7 @@ public class RunningTests
         Play.Do("frames 5", "hold up", "frames 30", "click btPlaySP", "frames 60");
         Assert.Equal(Vector3.zero, Pos);
         Play.Do("release up", "press space", "frames 5");
-        Assert.Equal(FR2_CameraManager.CamStates.follow, View);
+        Assert.Equal(FR2_CameraManager.CamStates.follow, Play.Camera);
         Assert.True(Kin.IsOnGround);
         Assert.NotEqual(PlayerAnimations.AnimState.Jump, Pose);
         Play.Do("hold up", "frames 10", "click btPause", "frames 2");
@@ -419,7 +415,7 @@ public class RunningTests
         Play.Do("click btPlay", "frames 10");
         Assert.True(Pos.z > z + 1);
         Assert.True(Kin.IsOnGround);
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -435,7 +431,7 @@ public class RunningTests
         Play.Do("frames 1");
         Assert.InRange((Cam.position - Pos).magnitude, 5f, 5.2f);
         Assert.InRange(Cam.position.y - Pos.y, 2.3f, 2.5f);
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -450,7 +446,7 @@ public class RunningTests
         Assert.True(Shows("Time's up!"));
         Play.Do("frames 240");
         Assert.Equal(FR2_Interface.NegRewardPage, Play.Interface.State);
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -460,7 +456,7 @@ public class RunningTests
         Play.Do("frames 22", "release up", "frames 150");
         Assert.InRange(Pos.z, 99.5f, 101f);
         Assert.InRange(Pos.y, -2.1f, -1.9f);
-        NoErrors();
+        Play.NoErrors();
     }
 
     [Fact]
@@ -472,6 +468,6 @@ public class RunningTests
         Play.Player.transform.position = new Vector3(0, -2, 175);
         Play.Do("frames 20");
         Assert.Equal(Obstacle.State.ReadyToFall, Tile(1).CurrentState);
-        NoErrors();
+        Play.NoErrors();
     }
 }

@@ -243,7 +243,7 @@ namespace UnityEngine
 			coroutines.RemoveAll(o => o.done);
 		}
 
-		/// <summary>Copies a GameObject (or a component's GameObject) with its children and field values into the scene.</summary>
+		/// <summary>Copies a GameObject (or a component's GameObject) with its children into the scene.</summary>
 		internal static Object Clone(Object original, bool placed, Vector3 position, Quaternion rotation) {
 			GameObject source = original as GameObject ?? (original is Component oc ? oc.gameObject : null);
 			if (Object.IsNull(source)) {
@@ -255,8 +255,6 @@ namespace UnityEngine
 			holdAwake++;
 			try {
 				copy = CloneTree(source, null, map);
-				foreach (KeyValuePair<Object, Object> pair in map)
-					if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
 			} finally {
 				holdAwake--;
 			}
@@ -281,33 +279,6 @@ namespace UnityEngine
 				if (!(c is Transform)) map[c] = copy.Add(c.GetType());
 			foreach (Transform child in source.transform.children) CloneTree(child.gameObject, copy.transform, map);
 			return copy;
-		}
-
-		static readonly Dictionary<Type, FieldInfo[]> copiedFields = new Dictionary<Type, FieldInfo[]>();
-
-		/// <summary>Shallow copy of the instance fields declared below Component (not readonly, not [NonSerialized]), remapping references into the copied hierarchy.</summary>
-		static void CopyFields(Object from, Object to, Dictionary<Object, Object> map) {
-			Type type = from.GetType();
-			if (!copiedFields.TryGetValue(type, out FieldInfo[] fields)) {
-				List<FieldInfo> list = new List<FieldInfo>();
-				for (Type t = type; t != typeof(Component); t = t.BaseType)
-					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsInitOnly && !f.IsNotSerialized) list.Add(f);
-				fields = list.ToArray();
-				copiedFields[type] = fields;
-			}
-			foreach (FieldInfo f in fields) {
-				object value = f.GetValue(from);
-				if (value is Object o && map.TryGetValue(o, out Object mapped)) {
-					value = mapped;
-				} else if (value is Object[] array) {
-					Object[] copy = (Object[])array.Clone();
-					for (int i = 0; i < copy.Length; i++)
-						if ((object)copy[i] != null && map.TryGetValue(copy[i], out Object m)) copy[i] = m;
-					value = copy;
-				}
-				f.SetValue(to, value);
-			}
 		}
 
 		#endregion
@@ -372,14 +343,6 @@ namespace UnityEngine
 				c.waitKind = 3;
 				c.waitOn = y;
 				c.waitFrame = Time.frameCount + 1;
-			} else if (y is Coroutine || y is IEnumerator) {
-				Coroutine inner = y as Coroutine ?? StartCoroutine(c.owner, (IEnumerator)y);
-				if (inner != null && !inner.done) {
-					c.waitKind = 4;
-					inner.waiter = c;
-				} else {
-					c.waitFrame = Time.frameCount + 1;
-				}
 			} else {
 				c.waitFrame = Time.frameCount + 1;
 			}
@@ -388,9 +351,6 @@ namespace UnityEngine
 		static void Finish(Coroutine c) {
 			c.done = true;
 			dirty = true;
-			Coroutine waiter = c.waiter;
-			c.waiter = null;
-			if (waiter != null && !waiter.done && waiter.waitKind == 4) Advance(waiter);
 		}
 
 		/// <summary>After Update: waits on the next frame, on seconds, on WWW / AsyncOperation; at the end of the frame: WaitForEndOfFrame.</summary>
@@ -520,11 +480,10 @@ namespace UnityEngine
 		internal readonly MonoBehaviour owner;
 		internal readonly IEnumerator routine;
 		internal bool done;
-		/// <summary>0 a frame, 1 end of frame, 3 WWW / AsyncOperation, 4 another coroutine.</summary>
+		/// <summary>0 a frame, 1 end of frame, 3 WWW / AsyncOperation.</summary>
 		internal int waitKind;
 		internal int waitFrame;
 		internal object waitOn;
-		internal Coroutine waiter;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine) {
 			this.owner = owner;

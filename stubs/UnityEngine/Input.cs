@@ -5,10 +5,8 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None,
-		Space, Escape, UpArrow, DownArrow, LeftArrow, RightArrow,
-		Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
+		Space,
+		M, O, P, T, Y
 	}
 
 	/// <summary>Keys by Unity's names ("space", "up", "p", "0"...). The host presses, holds and releases them between frames.</summary>
@@ -60,16 +58,7 @@ namespace UnityEngine
 
 		static string Name(string key) { return key.Trim().ToLowerInvariant(); }
 
-		static string Name(KeyCode key) {
-			switch (key) {
-				case KeyCode.UpArrow: return "up";
-				case KeyCode.DownArrow: return "down";
-				case KeyCode.LeftArrow: return "left";
-				case KeyCode.RightArrow: return "right";
-			}
-			if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return ((int)(key - KeyCode.Alpha0)).ToString();
-			return key.ToString().ToLowerInvariant();
-		}
+		static string Name(KeyCode key) { return key.ToString().ToLowerInvariant(); }
 	}
 
 	public static class Screen

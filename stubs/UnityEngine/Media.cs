@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): renderers, materials, camera, particles, audio and animation, with no drawing or sound. Not the real engine.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -62,6 +63,8 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
 		public bool loop { get; set; }
+		/// <summary>Silences the source; it plays on meanwhile.</summary>
+		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 
 		public bool isPlaying {
@@ -128,7 +131,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>Legacy animation: one state per clip name asked for, advanced once per frame after the scripts' Update.</summary>
-	public class Animation : Behaviour
+	public class Animation : Behaviour, IEnumerable
 	{
 		[NonSerialized] Dictionary<string, AnimationState> states;
 		[NonSerialized] List<AnimationState> order;
@@ -148,6 +151,9 @@ namespace UnityEngine
 				return s;
 			}
 		}
+
+		/// <summary>Its states, in the order they were first asked for.</summary>
+		public IEnumerator GetEnumerator() { return (order ?? new List<AnimationState>()).GetEnumerator(); }
 
 		public bool IsPlaying(string name) { return states != null && states.TryGetValue(name, out AnimationState s) && s.enabled; }
 

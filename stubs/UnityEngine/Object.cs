@@ -62,21 +62,6 @@ namespace UnityEngine
 			GameObject go = target as GameObject ?? (target is Component c ? c.gameObject : null);
 			if (go != null) go.keepOnLoad = true;
 		}
-
-		/// <summary>Active objects in the scene, or their components, of the given type.</summary>
-		public static Object[] FindObjectsOfType(Type type) {
-			List<Object> found = new List<Object>();
-			if (typeof(GameObject).IsAssignableFrom(type)) {
-				foreach (GameObject go in Engine.objects)
-					if (go.InScene && go.activeInHierarchy) found.Add(go);
-			} else {
-				foreach (Component c in Engine.components)
-					if (!c.destroyed && type.IsInstanceOfType(c) && c.gameObject.InScene && c.gameObject.activeInHierarchy) found.Add(c);
-			}
-			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
-			found.CopyTo(result);
-			return result;
-		}
 	}
 
 	public sealed class GameObject : Object

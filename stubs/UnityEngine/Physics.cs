@@ -11,7 +11,7 @@ namespace UnityEngine
 		CollidedSides = 1, CollidedAbove = 2, CollidedBelow = 4
 	}
 
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+	public enum ForceMode { Force = 0, VelocityChange = 2 }
 
 	public class Collider : Component
 	{
@@ -139,29 +139,25 @@ namespace UnityEngine
 				for (int k = 0; k < 3; k++) point[k] = Mathf.Clamp(box.center[k], lo[k], hi[k]);
 				point[axis] = motion[axis] > 0f ? lo[axis] : hi[axis];
 				normal[axis] = motion[axis] > 0f ? -1f : 1f;
-				hits.Add(new ControllerColliderHit(this, c, point, normal, dir, motion.magnitude));
+				hits.Add(new ControllerColliderHit(c, point, normal, dir));
 			}
 		}
 	}
 
 	public class ControllerColliderHit
 	{
-		internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point, Vector3 normal, Vector3 moveDirection, float moveLength) {
-			this.controller = controller;
+		internal ControllerColliderHit(Collider collider, Vector3 point, Vector3 normal, Vector3 moveDirection) {
 			this.collider = collider;
 			this.point = point;
 			this.normal = normal;
 			this.moveDirection = moveDirection;
-			this.moveLength = moveLength;
 		}
 
-		public CharacterController controller { get; private set; }
 		public Collider collider { get; private set; }
 		public GameObject gameObject { get { return collider.gameObject; } }
 		public Vector3 point { get; private set; }
 		public Vector3 normal { get; private set; }
 		public Vector3 moveDirection { get; private set; }
-		public float moveLength { get; private set; }
 	}
 
 	public class Rigidbody : Component
@@ -177,8 +173,6 @@ namespace UnityEngine
 		/// <summary>Radians per second, in world axes.</summary>
 		public Vector3 angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
-		public float drag { get; set; }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 
 		/// <summary>Unless set, that of a solid box the size of this object's BoxCollider (a unit cube without one).</summary>
@@ -214,20 +208,17 @@ namespace UnityEngine
 		static Vector3 Change(Vector3 f, Vector3 inverseMass, ForceMode mode) {
 			switch (mode) {
 				case ForceMode.Force: return Vector3.Scale(f, inverseMass) * Time.fixedDeltaTime;
-				case ForceMode.Acceleration: return f * Time.fixedDeltaTime;
-				case ForceMode.Impulse: return Vector3.Scale(f, inverseMass);
 				default: return f;
 			}
 		}
 
 		internal bool Live { get { return !destroyed && gameObject != null && gameObject.InScene && gameObject.activeInHierarchy; } }
 
-		/// <summary>Gravity, drag, turning, then the move, stopped per axis by static boxes and pushed out of any it still overlaps.</summary>
+		/// <summary>Gravity, turning, then the move, stopped per axis by static boxes and pushed out of any it still overlaps.</summary>
 		internal void Integrate(float dt) {
 			if (!Live || isKinematic) return;
 			Vector3 v = velocity;
-			if (useGravity) v.y += Physics.Gravity * dt;
-			if (drag > 0f) v *= Math.Max(0f, 1f - drag * dt);
+			v.y += Physics.Gravity * dt;
 			Vector3 w = Vector3.ClampMagnitude(angularVelocity, MaxAngularVelocity);
 			if (w.sqrMagnitude > 0f) transform.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w) * transform.rotation;
 

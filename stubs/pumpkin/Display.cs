@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using pumpkin.events;
 using pumpkin.text;
+using UnityEngine;
 
 namespace pumpkin.display {
 
@@ -71,10 +72,6 @@ namespace pumpkin.display {
 				child.parent = null;
 			}
 			return child;
-		}
-
-		public DisplayObject getChildAt(int index) {
-			return children[index];
 		}
 
 		/// <summary>
@@ -147,6 +144,9 @@ namespace pumpkin.display {
 					line += clip.Describe();
 				} else if (field != null) {
 					line += ": \"" + field.text + "\"";
+					if (field.textFormat.color != Color.white) {
+						line += " color " + field.textFormat.color;
+					}
 				}
 				if (o.alpha != 1f) {
 					line += " alpha " + o.alpha.ToString("0.##", CultureInfo.InvariantCulture);

@@ -8,7 +8,6 @@ namespace pumpkin.events {
 
 	public class CEvent {
 		public string type;
-		public object target;
 		public object currentTarget;
 
 		public CEvent(string type) {
@@ -62,9 +61,6 @@ namespace pumpkin.events {
 			List<EventDispatcherCallback> list;
 			if (!listeners.TryGetValue(e.type, out list)) {
 				return;
-			}
-			if (e.target == null) {
-				e.target = this;
 			}
 			e.currentTarget = this;
 			foreach (EventDispatcherCallback callback in list.ToArray()) {

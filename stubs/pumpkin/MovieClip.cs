@@ -126,7 +126,7 @@ namespace pumpkin.display {
 			}
 			if (script != null) {
 				CEvent e = new CEvent("enterFrame");
-				e.target = e.currentTarget = this;
+				e.currentTarget = this;
 				script(e);
 			}
 		}
