@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -146,31 +147,24 @@ public static class Host
     }
 
     /// <summary>The clips of the audio sources heard now, persistent ones first; "-" for none.</summary>
-    static string Sounds()
+    public static string Sounds()
     {
-        List<string> clips = new List<string>();
-        foreach (string root in new[] { "Persistent", "LevelRoot" }) {
-            foreach (AudioSource source in GameObject.Find(root).GetComponentsInChildren<AudioSource>()) {
-                if (source.isPlaying && !source.mute) {
-                    clips.Add(source.clip.name);
-                }
-            }
-        }
-        return clips.Count == 0 ? "-" : string.Join(" ", clips);
+        return Names(new[] { "Persistent", "LevelRoot" }
+            .SelectMany(root => GameObject.Find(root).GetComponentsInChildren<AudioSource>())
+            .Where(source => source.isPlaying && !source.mute).Select(source => source.clip.name));
     }
 
     /// <summary>The player's animation clips playing now; "-" for none.</summary>
     static string Pose()
     {
-        List<string> clips = new List<string>();
-        if (Course.Player != null) {
-            foreach (AnimationState state in Course.Player.GetComponent<Animation>()) {
-                if (state.enabled && state.weight > 0f) {
-                    clips.Add(state.name);
-                }
-            }
-        }
-        return clips.Count == 0 ? "-" : string.Join(" ", clips);
+        return Course.Player == null ? "-" : Names(Course.Player.GetComponent<Animation>().Cast<AnimationState>()
+            .Where(state => state.enabled && state.weight > 0f).Select(state => state.name));
+    }
+
+    static string Names(IEnumerable<string> names)
+    {
+        string joined = string.Join(" ", names);
+        return joined.Length == 0 ? "-" : joined;
     }
 
     static void ShowRequests()

@@ -62,9 +62,7 @@ static class Play
     /// <summary>Whether a sound of that clip is heard now, as the state line lists it.</summary>
     public static bool Sounding(string clip)
     {
-        string state = Host.State();
-        int from = state.IndexOf(", sounds ") + 9;
-        return state.Substring(from, state.IndexOf(", pose ") - from).Split(' ').Contains(clip);
+        return Host.Sounds().Split(' ').Contains(clip);
     }
 
     public static void NoErrors()
