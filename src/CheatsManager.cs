@@ -7,6 +7,11 @@ public class CheatsManager : MonoBehaviour
 {
 	protected float prevFixedDeltaTime;
 
+	private void Awake()
+	{
+		prevFixedDeltaTime = Time.fixedDeltaTime;
+	}
+
 	void OnGUI() 
 	{
 	}
@@ -22,15 +27,12 @@ public class CheatsManager : MonoBehaviour
 			// Key 1 slows game time to 5% and shrinks the physics step by the same factor so
 			// physics stays in step with the slowed clock.
 			TimeManager.Instance.MasterSource.TimeMultiplier = 0.05f;
-			// Saved so key 2 can restore the step; pressing 1 twice saves the already shrunk
-			// value, and 2 then restores that.
-			prevFixedDeltaTime = Time.fixedDeltaTime;
-			Time.fixedDeltaTime *= 0.05f;
+			Time.fixedDeltaTime = prevFixedDeltaTime * 0.05f;
 		}
 		if(Input.GetKeyDown("2"))
 		{
 			TimeManager.Instance.MasterSource.TimeMultiplier = 1.0f;
-			// Restores the step saved by key 1; if 1 was never pressed this is zero.
+			// Restores the step the game started with.
 			Time.fixedDeltaTime = prevFixedDeltaTime;
 		}
 		if(Input.GetKeyDown("3"))

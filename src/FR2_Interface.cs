@@ -586,7 +586,11 @@ public class FR2_Interface : FiniteStateMachine {
                 break;
 
             case "btContinueSP":
-                gameObject.SendMessage("StartLevel", new StartLevelMessage(playerData.GetCurrentLevel(),false));
+                if (playerData.GetCurrentLevel() == LevelsCount) {
+                    State = FinalRewardPage;
+                } else {
+                    gameObject.SendMessage("StartLevel", new StartLevelMessage(playerData.GetCurrentLevel(),false));
+                }
                 break;
 
             case "btPlayAgain":
@@ -741,7 +745,6 @@ public class FR2_Interface : FiniteStateMachine {
         btMenu.visible = false;
         mcLoadingBar = mcPopupOffgame.getChildByName<MovieClip>("mcLoading");
         mcLoadingBar.gotoAndStop(1);
-        // levelIndex must be a valid index into LevelNames, or this throws.
         StartCoroutine(LoadLevel(LevelNames[startLevelMsg.levelIndex]));
     }
     private void OnLoadingExec(FSMObject self, float time) {

@@ -84,6 +84,16 @@ public class MenuTests
         Assert.Equal("7440", Play.Shown("tfScore"));
         Assert.Equal("2", Play.Shown("tfLevel"));
         Play.NoErrors();
+
+        string prefs = Prefs("cl=i:9", "ts=i:50000", "bs=i:60000");
+        Play.Start("--prefs", prefs);
+        Play.Do("frames 5", "click btContinueSP", "frames 60", "press 0", "frames 2");
+        string total = Play.Shown("tfTotalScore");
+        Play.Do("click btMenu", "frames 2", "click btContinueSP", "frames 2");
+        Assert.Equal(FR2_Interface.FinalRewardPage, Play.Interface.State);
+        Assert.Equal(total, Play.Shown("tfTotalScore"));
+        Assert.Contains("cl=i:0\nts=i:0\nbs=i:60000", File.ReadAllText(prefs));
+        Play.NoErrors();
     }
 
     // Job 11

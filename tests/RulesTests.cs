@@ -17,7 +17,9 @@ public class RulesTests
     public void Cheat_keys_scale_time_with_the_physics_step_and_set_the_clock_and_music()
     {
         Play.StartPlaying();
-        Play.Do("press 1", "frames 1");
+        Play.Do("press 2", "frames 1");
+        Assert.Equal((1f, 0.02f), (Time.timeScale, Time.fixedDeltaTime));
+        Play.Do("press 1", "frames 1", "press 1", "frames 1");
         Assert.Equal((0.05f, 0.001f), (Time.timeScale, Time.fixedDeltaTime));
         Play.Do("press 2", "frames 1");
         Assert.Equal((1f, 0.02f), (Time.timeScale, Time.fixedDeltaTime));
