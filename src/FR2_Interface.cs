@@ -355,7 +355,7 @@ public class FR2_Interface : FiniteStateMachine {
     private void OnStartSpecialMode() {
         mcSantaBar.visible = true;
         // Resets the santa bar to full at the start of special mode. OnIngameExec then shrinks it.
-        mcSantaProgressBar.scaleX = 100.3f;
+        mcSantaProgressBar.scaleX = 1.0f;
     }
     private void OnEndSpecialMode() {
         mcSantaBar.visible = false;

@@ -103,8 +103,7 @@ public class Obstacle : MonoBehaviour
         {
             animation[fallEndClip].speed = fallEndSpeed;
             animation.CrossFade(fallEndClip, 0.25f);
-            // This uses the clip's own length, not its played duration at fallEndSpeed.
-            deactivationTimeout = animation[fallEndClip].length;
+            deactivationTimeout = animation[fallEndClip].length / fallEndSpeed;
         }
 
         // The collider stays off while falling; OnDeactivate and OnReactivate turn it back on.

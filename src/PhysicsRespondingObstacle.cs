@@ -25,9 +25,10 @@ public class PhysicsRespondingObstacle : MonoBehaviour
 
     void OnReset()
     {
-        // Only the pose is restored; the Rigidbody velocity is left as it was.
         gameObject.transform.position = startPos;
         gameObject.transform.rotation = startRot;
+        rigidbody.velocity = Vector3.zero;
+        rigidbody.angularVelocity = Vector3.zero;
     }
 
     void OnRespawn()

@@ -516,7 +516,7 @@ public class PlayerAnimations : MonoBehaviour {
 			}
 			// Moves up to Run2 only at full input speed and when a Run1 loop is nearly done, so
 			// the switch does not cut mid-stride.
-			if ((inputs.wantedVelocity.magnitude >= inputs.maxVelocity) && (playerAnim["Run1"].normalizedTime >= 0.98f)) {
+			if ((inputs.wantedVelocity.magnitude >= inputs.maxVelocity) && (playerAnim["Run1"].normalizedTime % 1.0f >= 0.98f)) {
 	            playerAnim.CrossFade("Run2", 0.25f);
 			}
 			

@@ -540,7 +540,7 @@ public class PlayerKinematics : MonoBehaviour {
 		TimeSource timeSource = TimeManager.Instance.MasterSource;
 		
 		// we're on the ground or in the jump - jump
-		if(isOnGround || extraJumpTimeWindow.IsInRange(timeSource.TotalTime))
+		if((isOnGround && !grabbing) || extraJumpTimeWindow.IsInRange(timeSource.TotalTime))
 		{
 			PlayerSpecialMoves.VaultType vaultType;
 			if(!grabbing && !vaulting && specialMoves.CanVaultObstacle(out vaultCollider, out vaultTime, out vaultType)) {
@@ -554,8 +554,8 @@ public class PlayerKinematics : MonoBehaviour {
 		// if we reach the legde during that time we automatically jump again
 		else
 		{
-			// In the air the press is buffered for jumpTimeWindowSize seconds. Landing or
-			// finishing a grab within that window triggers the jump.
+			// In the air or in a grab the press is buffered for jumpTimeWindowSize seconds.
+			// Landing or finishing the grab within that window triggers the jump.
 			jumpTimeWindow = Interval<float>.Create(timeSource.TotalTime, timeSource.TotalTime + jumpTimeWindowSize);
 		}
 	}
@@ -853,6 +853,8 @@ public class PlayerKinematics : MonoBehaviour {
 	
 	private void OnReset()
 	{
+		if(vaulting)
+			vaultCollider.isTrigger = false;
 		vaulting = false;
 		isOnGround = false;
 		superRunning = false;

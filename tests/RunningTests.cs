@@ -284,6 +284,9 @@ public class RunningTests
         Play.Do("frames 115");
         Assert.InRange(Pos.z, 244, 246);
         Assert.Equal(250f, barrel.transform.position.z);
+        Play.Do("frames 30");
+        Assert.Equal(Quaternion.identity, barrel.transform.rotation);
+        Assert.Equal(-1.4, barrel.transform.position.y, 2);
         Play.NoErrors();
     }
 

@@ -3,12 +3,12 @@ using UnityEngine;
 namespace com.norronor
 {
     /// <summary>
-    /// Award operations are keyed by a numeric award id. HasAward returns nothing.
+    /// Award operations are keyed by a numeric award id.
     /// </summary>
     public interface IAwardsService
     {
         void ShowAward(uint awardId);
         void GiveAward(uint awardId);
-        void HasAward(uint awardId);
+        bool HasAward(uint awardId);
     }
 }
