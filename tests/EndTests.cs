@@ -12,7 +12,6 @@ public class EndTests
             "press space", "frames 830", "press space", "frames 130");
     }
 
-    // Job 7
     [Fact]
     public void Finish_gives_happy_camera_pose_and_jingle_then_a_saved_reward_page_whose_continue_loads_the_next_level()
     {
@@ -33,7 +32,6 @@ public class EndTests
         Play.NoErrors();
     }
 
-    // Job 7
     [Fact]
     public void After_the_last_level_continue_shows_the_final_page_and_play_again_goes_to_the_start_page()
     {
@@ -54,7 +52,6 @@ public class EndTests
         Play.NoErrors();
     }
 
-    // Job 8
     [Fact]
     public void Time_out_warns_with_hurry_up_and_a_red_timer_then_shows_sad_pose_and_retry_page_whose_try_again_restarts()
     {
@@ -75,7 +72,6 @@ public class EndTests
         Play.NoErrors();
     }
 
-    // Job 9
     [Fact]
     public void Pause_by_button_p_or_lost_focus_freezes_the_clock_and_flyers_until_resumed()
     {
@@ -99,7 +95,6 @@ public class EndTests
         Play.NoErrors();
     }
 
-    // Job 9
     [Fact]
     public void Quit_asks_first_no_goes_back_yes_opens_the_start_page_and_help_shows_the_help_popup()
     {
@@ -120,7 +115,6 @@ public class EndTests
         Play.NoErrors();
     }
 
-    // Job 10
     [Fact]
     public void Sound_buttons_silence_music_ambient_and_effects_and_bring_back_only_what_still_plays()
     {

@@ -24,7 +24,6 @@ public class MenuTests
         return MovieClipOverlayCameraBehaviour.instance.stage.Describe().Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(name + " "));
     }
 
-    // Job 1
     [Fact]
     public void First_frame_opens_the_start_page_over_the_slideshow_with_music()
     {
@@ -38,7 +37,6 @@ public class MenuTests
         Play.NoErrors();
     }
 
-    // Job 2
     [Theory]
     [InlineData("click btPlayTutorial")]
     [InlineData("press space")]
@@ -65,7 +63,6 @@ public class MenuTests
         Play.NoErrors();
     }
 
-    // Job 3
     [Fact]
     public void Continue_loads_the_saved_level_through_the_loading_bar_then_plays_it()
     {
@@ -96,7 +93,6 @@ public class MenuTests
         Play.NoErrors();
     }
 
-    // Job 11
     [Fact]
     public void Flag_switches_the_texts_between_the_page_language_and_English()
     {
@@ -113,7 +109,6 @@ public class MenuTests
         Play.NoErrors();
     }
 
-    // Job 12
     [Fact]
     public void Highscore_button_shows_the_portal_board_and_locks_input_until_it_closes()
     {
@@ -136,7 +131,6 @@ public class MenuTests
         Play.NoErrors();
     }
 
-    // Job 13
     [Fact]
     public void More_games_and_the_portal_logo_open_the_publisher_page_but_not_in_play()
     {
@@ -150,7 +144,6 @@ public class MenuTests
         Play.NoErrors();
     }
 
-    // Job 14
     [Fact]
     public void Level_total_and_best_score_survive_a_restart()
     {
@@ -170,7 +163,6 @@ public class MenuTests
         Play.NoErrors();
     }
 
-    // Job 16
     [Fact]
     public void On_the_portal_nothing_starts_until_the_portal_is_ready()
     {

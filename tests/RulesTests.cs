@@ -12,7 +12,6 @@ public class RulesTests
 
     static Obstacle.State[] Tiles => new[] { "tile1", "tile2", "tile3" }.Select(n => GameObject.Find(n).GetComponent<Obstacle>().CurrentState).ToArray();
 
-    // Job 15
     [Fact]
     public void Cheat_keys_scale_time_with_the_physics_step_and_set_the_clock_and_music()
     {
@@ -33,7 +32,6 @@ public class RulesTests
         Play.NoErrors();
     }
 
-    // Job 15
     [Fact]
     public void Cheat_keys_reset_obstacles_show_a_flyer_teleport_and_open_the_reward_page()
     {
@@ -69,7 +67,6 @@ public class RulesTests
         public void Exit() { log.Add("exit " + Id); }
     }
 
-    // Job 17
     [Fact]
     public void A_callers_states_run_through_the_state_machine_it_reaches_by_IStateable()
     {

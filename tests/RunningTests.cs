@@ -24,7 +24,6 @@ public class RunningTests
     }
 
 
-    // Job 4
     [Fact]
     public void Arrow_keys_move_the_player_and_space_or_a_click_jumps_but_a_HUD_click_does_not()
     {
@@ -44,7 +43,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 4
     [Fact]
     public void The_player_vaults_the_low_box_grabs_and_climbs_the_ledge_and_rolls_on_landing()
     {
@@ -69,7 +67,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 4
     [Fact]
     public void The_slide_section_slides_crashes_and_ends_with_the_slide_view_blended_in_and_out()
     {
@@ -89,7 +86,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 4
     [Fact]
     public void Super_run_speeds_up_with_its_view_and_a_super_jump_ends_it_on_landing()
     {
@@ -112,7 +108,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 4
     [Fact]
     public void The_moving_platform_carries_the_player_standing_on_it()
     {
@@ -127,7 +122,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 4
     [Fact]
     public void The_camera_follows_behind_shakes_on_a_tile_about_to_fall_and_blends_into_the_next_grounds_view()
     {
@@ -149,7 +143,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 5
     [Fact]
     public void Money_and_time_bonuses_score_show_their_flyers_and_effects_that_last_five_seconds()
     {
@@ -170,7 +163,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 5
     [Fact]
     public void Trick_bonus_scores_500_with_the_trick_view_and_pose_then_play_goes_on()
     {
@@ -192,7 +184,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 5
     [Fact]
     public void A_gift_pack_lights_its_HUD_pack_and_starts_special_mode_until_its_time_runs_out()
     {
@@ -232,7 +223,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 6
     [Fact]
     public void Tiles_fall_one_after_another_once_crossed_and_come_back_on_reset()
     {
@@ -251,7 +241,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 6
     [Fact]
     public void The_glass_pane_shatters_and_is_whole_again_after_a_respawn()
     {
@@ -270,7 +259,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 6
     [Fact]
     public void The_barrel_is_pushed_ahead_and_stands_back_in_place_after_a_respawn()
     {
@@ -290,7 +278,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 6
     [Fact]
     public void Snow_stops_under_the_roof_and_indoors_and_resumes_outside()
     {
@@ -310,7 +297,6 @@ public class RunningTests
         Play.NoErrors();
     }
 
-    // Job 6
     [Fact]
     public void Falling_into_the_gap_fades_out_and_respawns_before_it_five_seconds_poorer()
     {
