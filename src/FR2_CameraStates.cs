@@ -134,7 +134,7 @@ public class FR2_CameraStates : MonoBehaviour {
         cameraLocked = false;
     }
 
-    float MyCube(float num)
+    float Cube(float num)
     {
         return num * num * num;
     }
@@ -144,7 +144,7 @@ public class FR2_CameraStates : MonoBehaviour {
         float omt = 1 - t;
         // Cubic Bezier through four points; t = 0 gives a, t = 1 gives d, t = 0.5 gives (a + 3b +
         // 3c + d) / 8.
-        return a * MyCube(omt) + b * 3 * omt * omt * t + c * 3 * t * t * omt + d * MyCube(t);
+        return a * Cube(omt) + b * 3 * omt * omt * t + c * 3 * t * t * omt + d * Cube(t);
     }
 
     private void StartSlideShow()
@@ -198,8 +198,6 @@ public class FR2_CameraStates : MonoBehaviour {
 		{
 			return;
 		}
-        float logicTime = TimeManager.Instance.MasterSource.TotalTime;
-        float deltaTime = Time.deltaTime;	
 		transform.position = slideShowRefAnim.transform.position;
 		// Copies the local rotation of the reference, so the reference is treated as having no
 		// rotated parent.
@@ -215,7 +213,7 @@ public class FR2_CameraStates : MonoBehaviour {
 			}
 			slideShowRefAnim.Play("camera_show_" + slideShowCameras[slideShowIdx]);
 		}
-		if(Input.GetKeyDown("space") == true || interfacePlayPressed == true)
+		if(Input.GetKeyDown("space") || interfacePlayPressed)
 		{
             // Play starts the game only away from the start page.
             if (interfaces.State != FR2_Interface.StartPage)
@@ -264,10 +262,10 @@ public class FR2_CameraStates : MonoBehaviour {
 		// step reverses exactly this, so enter and exit must stay paired.
 		GameObject.Find("barrel").renderer.enabled = false;
 		GameObject.Find("barrel").transform.position+=new Vector3(0.0f,0.0f,100.0f);
-		ParticleSystem TMP_PS_testP_2 = (ParticleSystem)GameObject.Find("Particle System 2").GetComponent(typeof(ParticleSystem));
-		TMP_PS_testP_2.Stop();
-		ParticleSystem TMP_PS_testP = (ParticleSystem)GameObject.Find("FxSmokePillarRed").GetComponent(typeof(ParticleSystem));
-		TMP_PS_testP.Stop();
+		ParticleSystem particleSystem2 = (ParticleSystem)GameObject.Find("Particle System 2").GetComponent(typeof(ParticleSystem));
+		particleSystem2.Stop();
+		ParticleSystem smokePillar = (ParticleSystem)GameObject.Find("FxSmokePillarRed").GetComponent(typeof(ParticleSystem));
+		smokePillar.Stop();
 	}
 	
 	public void OnHappyCameraExec(float time)
@@ -278,7 +276,7 @@ public class FR2_CameraStates : MonoBehaviour {
 		
 		// After three seconds the level moves to the reward screen once; a negative enter time
 		// means the state was never entered properly.
-		if(logicTime-stateEnterTime > waitTime && actionTaken == false && stateEnterTime > 0.0f)
+		if(logicTime-stateEnterTime > waitTime && !actionTaken && stateEnterTime > 0.0f)
 		{
 			actionTaken = true;
             LevelRoot.Instance.BroadcastMessage("GoToReward");
@@ -298,10 +296,10 @@ public class FR2_CameraStates : MonoBehaviour {
 	{
 		GameObject.Find("barrel").renderer.enabled = true;
 		GameObject.Find("barrel").transform.position-=new Vector3(0.0f,0.0f,100.0f);
-		ParticleSystem TMP_PS_testP_2 = (ParticleSystem)GameObject.Find("Particle System 2").GetComponent(typeof(ParticleSystem));
-		TMP_PS_testP_2.Play();
-		ParticleSystem TMP_PS_testP = (ParticleSystem)GameObject.Find("FxSmokePillarRed").GetComponent(typeof(ParticleSystem));
-		TMP_PS_testP.Play();
+		ParticleSystem particleSystem2 = (ParticleSystem)GameObject.Find("Particle System 2").GetComponent(typeof(ParticleSystem));
+		particleSystem2.Play();
+		ParticleSystem smokePillar = (ParticleSystem)GameObject.Find("FxSmokePillarRed").GetComponent(typeof(ParticleSystem));
+		smokePillar.Play();
 	}
 	
     private void Awake()

@@ -42,8 +42,6 @@ public class FR2_GameManager : MonoBehaviour {
 	
 	public bool canProcede;
 	
-	static Dictionary<string, int> Key;
-
 	public GameStates GameState
 	{
 		get { return gameState; }
@@ -247,7 +245,7 @@ public class FR2_GameManager : MonoBehaviour {
 		SoundsManager.Instance.SendMessage("StopMusicSource");
 
 		LevelRoot.Instance.BroadcastMessage("OnSlideShow");
-		transform.gameObject.GetComponent<ObstaclesManager>().ResetObstacles();
+		gameObject.GetComponent<ObstaclesManager>().ResetObstacles();
 	}
 	
 	void OnRespawn() 
@@ -319,8 +317,6 @@ public class FR2_GameManager : MonoBehaviour {
 		if(!canProcede)
 			return;
 		
-		float now = TimeManager.Instance.MasterSource.TotalTime;
-		
 		if (firstFrame) {
 			SendMessage ("OnLevelStarted_Managers", new FR2_Interface.StartLevelMessage (interfaces.CurrentLevel, true));
 			GameObject.FindGameObjectWithTag("Interface").SendMessage ("StartInterface");
@@ -340,7 +336,7 @@ public class FR2_GameManager : MonoBehaviour {
 			// player.
 			gameplayTime = Mathf.Max (0, gameplayTime);
 			
-			bool canBeDyinginTheAir = !kinematics.IsGrabbing && !kinematics.IsVaulting && kinematics.IsOnGround;
+			bool canTimeOut = !kinematics.IsGrabbing && !kinematics.IsVaulting && kinematics.IsOnGround;
 			
 			// SPECIAL MODE END
 			if (specialModeTimer > 0) {
@@ -351,7 +347,7 @@ public class FR2_GameManager : MonoBehaviour {
 			}
 			// Time running out is not enough: the timeout waits until the player is on the ground
 			// and not grabbing or vaulting, so gameplayTime can sit at 0 for several frames.
-			if (gameplayTime <= 0.0f && canBeDyinginTheAir) {
+			if (gameplayTime <= 0.0f && canTimeOut) {
 				Debug.Log ("TIME OUT!!");
 				gameOverType = GameOverTypes.Timeout;
 			}
@@ -372,7 +368,7 @@ public class FR2_GameManager : MonoBehaviour {
 		if (gameOverType == GameOverTypes.Timeout) {
 			if (gameState == GameStates.Running) {
 				LevelRoot.Instance.gameObject.BroadcastMessage ("OnTimeout");
-				gameState = FR2_GameManager.GameStates.HappySad;
+				gameState = GameStates.HappySad;
 			}
 		}
 		

@@ -14,7 +14,7 @@ public class FR2_OffgameSoundsManager : MonoBehaviour
 	
 	// NO EXPOSED
     protected AudioSource   musicSource;
-	protected AudioSource	logSource;
+	protected AudioSource	clickSource;
 	protected AudioSource	jingleSource;
 	protected AudioSource	bgSource;
 	
@@ -41,9 +41,9 @@ public class FR2_OffgameSoundsManager : MonoBehaviour
         bgSource.playOnAwake	 = false;
         bgSource.loop			 = true;
 		
-		logSource   			 = gameObject.AddComponent<AudioSource>();
-		logSource.playOnAwake    = false;
-		logSource.volume		 = 1.0f;
+		clickSource			 = gameObject.AddComponent<AudioSource>();
+		clickSource.playOnAwake    = false;
+		clickSource.volume		 = 1.0f;
 		
 		jingleSource			 = gameObject.AddComponent<AudioSource>();
 		jingleSource.playOnAwake = false;
@@ -107,8 +107,8 @@ public class FR2_OffgameSoundsManager : MonoBehaviour
 
     private void PlayClick()
     {
-        logSource.clip = click;
-        SoundsManager.Instance.PlaySource(logSource);
+        clickSource.clip = click;
+        SoundsManager.Instance.PlaySource(clickSource);
     }
 
     private void PlayEndGame() {

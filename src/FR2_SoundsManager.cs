@@ -157,7 +157,6 @@ public class FR2_SoundsManager : MonoBehaviour
 	
 	void Update()
 	{
-        var timeElapsed	= TimeManager.Instance.MasterSource.TotalTime;
         var deltaTime	= TimeManager.Instance.MasterSource.DeltaTime;
 
 		//Music fades
