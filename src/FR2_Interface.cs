@@ -378,7 +378,7 @@ public class FR2_Interface : FiniteStateMachine {
     protected float initialAnimationPacksTimer = -1;
     protected float initialAnimationPacksDeltaTime = 0.35f;
 
-    private void OnPackTaken(int idx) {
+    private void OnPackTaken(int packId) {
         // Picking up a pack during the intro cancels it and darkens all three at once, so only the
         // picked pack then animates to lit.
         if (initialAnimationPacksIdx >= 0) {
@@ -389,7 +389,7 @@ public class FR2_Interface : FiniteStateMachine {
         }
         for (int i = 0; i < mcPacks.Length; i++) {
             // Matches on idPack, which runs from 1 to 3, not on the array index.
-            if (mcPacks[i].idPack == idx) {
+            if (mcPacks[i].idPack == packId) {
                 mcPacks[i].PlayTakenAnim();
             }
         }
@@ -491,7 +491,7 @@ public class FR2_Interface : FiniteStateMachine {
         State = state;
     }
 
-    #region Fonts
+    #region Fades
     private void BlackFadeIn() {
         Debug.Log("FADE IN");
         MovieClip blackFade = new MovieClip("Flash/Utils.swf:mcBlackFadeClass");
@@ -857,11 +857,11 @@ public class FR2_Interface : FiniteStateMachine {
 
         Debug.Log("@@@@ - Localizations.Instance.mcLanguage: " + Localizations.Instance.mcLanguage);
         //--> INITIAL LANGUAGE
-        bool isLanguageChanged = (!Localizations.Instance.CheckValidLanguage(Localizations.Instance.mcLanguage).Equals("en")) ? true : false;
+        bool isLanguageChanged = !Localizations.Instance.CheckValidLanguage(Localizations.Instance.mcLanguage).Equals("en");
 
         switch (langSelType) {
             case LangSelectorType.mono:
-                mcLanguageSelectorModule.visible = (Localizations.Instance.mcLanguage != "en") ? true : false;
+                mcLanguageSelectorModule.visible = Localizations.Instance.mcLanguage != "en";
                 mcLanguageSelectorModule.visible = isLanguageChanged;
                 if (Localizations.Instance.currentLanguage != Localizations.Instance.mcLanguage)
                     mcLangFlags.gotoAndStop(Localizations.Instance.mcLanguage.ToUpper());
@@ -932,7 +932,7 @@ public class FR2_Interface : FiniteStateMachine {
     private void OnStartExec(FSMObject self, float time) {
         // In menu mode, a click that lands on neither a flag nor the main flag closes the open
         // menu.
-        if (Input.GetMouseButtonDown(0) && langSelType == LangSelectorType.menu && NotLangSelected() == false && !mcLangFlags.getChildByName<MovieClip>("mcFlagOver").visible) {
+        if (Input.GetMouseButtonDown(0) && langSelType == LangSelectorType.menu && !IsLangFlagHovered() && !mcLangFlags.getChildByName<MovieClip>("mcFlagOver").visible) {
             mcFlagMenuAnim.gotoAndStop("end");
             mcFlagMenuAnim.visible = false;
         }
@@ -950,7 +950,7 @@ public class FR2_Interface : FiniteStateMachine {
         disableInputForLang = false;
     }
 
-    private bool NotLangSelected() {
+    private bool IsLangFlagHovered() {
         bool check = false;
         for (var i = 0; i < mcLang.Length; i++) {
             if (mcLang[i].getChildByName<MovieClip>("mcFlagOver").visible)
@@ -1117,10 +1117,9 @@ public class FR2_Interface : FiniteStateMachine {
                 numPackTaken++;
         }
 
-        int bonusPack;
         // The 2000 bonus is all or nothing. With two packs out of three the bonus is 0 and the
         // "take all" hint is shown instead.
-        bonusPack = numPackTaken == 3 ? 2000 : 0;
+        int bonusPack = numPackTaken == 3 ? 2000 : 0;
 
         int currentLevelScore = gameManager.Score;
         float gameplayTime = gameManager.GameplayTime;
@@ -1133,13 +1132,13 @@ public class FR2_Interface : FiniteStateMachine {
         int newTotalScore = currentLevelScore + secondsScore + bonusPack;
 
         tfPacksScore.visible = numPackTaken == 3;
-        tfPacksText.visible = !(numPackTaken == 3);
+        tfPacksText.visible = numPackTaken != 3;
 
         tfPacksScore.text = bonusPack.ToString();
         tfCurrentScore.text = currentLevelScore.ToString();
         tfTimeSavedTime.text = StringUtils.MillisecondsToTime(gameplayTime);
         tfTimeSavedScore.text = secondsScore.ToString();
-        tfTotalScore.text = (newTotalScore).ToString();
+        tfTotalScore.text = newTotalScore.ToString();
 
         playerData.SetTotalScore(newTotalScore);
 
@@ -1310,10 +1309,7 @@ public class FR2_Interface : FiniteStateMachine {
     }
 
     public void HideNavBarButtons(MovieClip mc) {
-        MovieClip b = btSoundOff;
-        bool vis;
-        vis = btSoundOn.visible = btHelp.visible = false;
-        b.visible = vis;
+        btSoundOff.visible = btSoundOn.visible = btHelp.visible = false;
     }
     #endregion
     #region Ingame
@@ -1708,7 +1704,7 @@ public class FR2_Interface : FiniteStateMachine {
         initialAnimationPacksIdx = 2;
         initialAnimationPacksTimer = initialAnimationPacksDeltaTime;
         // INTERFACE PACKS
-        for (int i = 0; i < 3; i++) {
+        for (int i = 0; i < mcPacks.Length; i++) {
             mcPacks[i] = new InterfacePack(mcIngame.getChildByName<MovieClip>("mcPack" + (i + 1).ToString()), i + 1);
             // All packs start lit for the intro, then go dark one by one in OnIngameExec.
             mcPacks[i].SetPackState(true);
@@ -1725,7 +1721,7 @@ public class FR2_Interface : FiniteStateMachine {
         mcIngame.getChildByName<MovieClip>("mcProgressBar").visible = _visible;
 
         //INTERFACE PACKS
-        for (int i = 0; i < 3; i++) {
+        for (int i = 0; i < mcPacks.Length; i++) {
             mcPacks[i].mcPack.visible = _visible;
         }
     }
@@ -1733,9 +1729,7 @@ public class FR2_Interface : FiniteStateMachine {
     void RemoveAllPopupsExceptTutorial() {
         //tutorial could be on top of all the other popups so if we would removepopup() we would meet a tutorial without being able to remove it
         string tut = null;
-        string current = null;
-
-        current = RemovePopup();
+        string current = RemovePopup();
         while (current != null) {
             if (IsAPopupTutorial(current)) {
                 tut = current;
