@@ -57,7 +57,7 @@ public class PlayerAnimations : MonoBehaviour {
 
     protected PlayerInputs inputs = null;
     protected bool isOnGround = false;
-    protected PlayerAnimations.AnimationsFSM fsm = null;
+    protected AnimationsFSM fsm = null;
     protected PlayerKinematics kinematics = null;
     protected FR2_GameManager gameManager = null;
     protected int lastVaultId = -1;
@@ -118,7 +118,6 @@ public class PlayerAnimations : MonoBehaviour {
     	isOnGround = false;
     }
     private void OnPlayerOnGround() {
-	    float time = TimeManager.Instance.MasterSource.TotalTime;
         isOnGround = true;
         
         // Outside a game session a landing changes no state.
@@ -462,7 +461,6 @@ public class PlayerAnimations : MonoBehaviour {
 		}
 		
 		protected void InitVaultAnimations() {
-			string[] vaultAnimations = new string[] { "Vault1", "Vault2", "VaultLong1" };
 			for (int i = 0; i < vaultAnimations.Length; i++) {
 				// Vaults sit on layer 1 so they can be blended over the running layer and out
 				// again.
@@ -521,8 +519,8 @@ public class PlayerAnimations : MonoBehaviour {
 			}
 			
 			// Footsteps follow whichever run clip is active. Run1 is the fallback.
-			float time2 = playerAnim.IsPlaying("Run2") ? playerAnim["Run2"].normalizedTime : playerAnim["Run1"].normalizedTime;
-			PlayRunFootsteps(time2);
+			float runClipTime = playerAnim.IsPlaying("Run2") ? playerAnim["Run2"].normalizedTime : playerAnim["Run1"].normalizedTime;
+			PlayRunFootsteps(runClipTime);
         }
         
         private void OnRunExit(AnimationsFSM self, float time) {
@@ -566,8 +564,8 @@ public class PlayerAnimations : MonoBehaviour {
         	else {
 				// A jump in the first half of a roll does not start the Jump clip. OnJumpExec
 				// blends it in once the roll passes 75%.
-				bool cheeckFlipRoll = ((playerAnim.IsPlaying("RollToRun")) && (playerAnim["RollToRun"].normalizedTime < 0.5f));
-                if (!cheeckFlipRoll) {
+				bool isEarlyInRoll = ((playerAnim.IsPlaying("RollToRun")) && (playerAnim["RollToRun"].normalizedTime < 0.5f));
+                if (!isEarlyInRoll) {
 					playerAnim.Blend("Jump", 1.0f, 0.15f);
 				}
         	}
@@ -652,23 +650,23 @@ public class PlayerAnimations : MonoBehaviour {
         	}
 			// A roll needs more than 1.38 of fall height, direction input and ground that allows
 			// rolling. Ground with no properties counts as allowing it.
-			bool useRoll = (jumpHeight > 1.38f);
+			bool isHighFall = (jumpHeight > 1.38f);
             GroundProperties groundProps = kinematics.CurrentGroundProperties;
-            bool useRoll2 = (inputs.IsPressingDirections()) && (useRoll) && ((null == groundProps) || (groundProps.playerCanRoll));
+            bool useRoll = (inputs.IsPressingDirections()) && (isHighFall) && ((null == groundProps) || (groundProps.playerCanRoll));
 			forcedRoll = false;
-			bool isAfterrespawn = ((timeNow - kinematics.LastRespawnTime) < 2f);
+			bool isAfterRespawn = ((timeNow - kinematics.LastRespawnTime) < 2f);
 			// A fall over 10 forces a roll even without input. OnLandExec then cannot cancel it.
 			if (jumpHeight > 10f) {
-			    useRoll2 = true;
+			    useRoll = true;
 			    forcedRoll = true;
 			}
 			// Within 2 s of a respawn there is never a roll. This overrides the forced roll above.
-			if (isAfterrespawn) {
-			    useRoll2 = false;
+			if (isAfterRespawn) {
+			    useRoll = false;
 			    forcedRoll = false;
 			}
 			
-        	if (useRoll2) {
+        	if (useRoll) {
                 playerAnim.Play("RollToRun");
         	}
         	else {

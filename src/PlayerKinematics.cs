@@ -328,16 +328,16 @@ public class PlayerKinematics : MonoBehaviour {
 				maxJumpHeight = transform.position.y;
 			}
 			
-			Vector3 oldVel = velocity;
-			oldVel.y = 0.0f;
+			Vector3 horizontalVel = velocity;
+			horizontalVel.y = 0.0f;
 			// For the first 0.3 s after a jump, if horizontal speed is below 2, a forward push of
 			// 11% of max speed is forced so that a standing jump still travels.
-			if(timer - lastJumpTime < airTime && oldVel.magnitude < 2)
+			if(timer - lastJumpTime < airTime && horizontalVel.magnitude < 2)
 			{
 				// if we're falling or jumping with a stopped character, force moving forward.
-				float heightSpeed = velocity.y;
+				float verticalSpeed = velocity.y;
 				velocity =  transform.forward * inputs.maxVelocity * airMultiplier;
-				velocity.y = heightSpeed;
+				velocity.y = verticalSpeed;
 			}
 		}
 		
@@ -392,8 +392,7 @@ public class PlayerKinematics : MonoBehaviour {
 			}
 			
 			// If we are grabbing something, is it a hint of the surface that we're grabbing? Or an obstacle?
-			GroundProperties ground = controllerColliderHit.collider.gameObject.GetComponent<GroundProperties>();
-			groundProperties = ground;
+			groundProperties = controllerColliderHit.collider.gameObject.GetComponent<GroundProperties>();
 
 		}
 		
@@ -417,10 +416,10 @@ public class PlayerKinematics : MonoBehaviour {
 				// The player counts as on the ground when the ray's hit distance is under this
 				// threshold. Because the ray starts 0.25 up, 0.38 means about 0.13 below the feet.
 				// Sliding widens the threshold to 0.8.
-				float controllerHeight = 0.38f;
+				float groundHitDistance = 0.38f;
 				if(sliding)
 				{
-					controllerHeight = 0.8f; // slide && jump interpolation start point
+					groundHitDistance = 0.8f; // slide && jump interpolation start point
 				}
 					
 				// RaycastAll returns hits in no fixed order, so the normal and height-before-jump
@@ -430,7 +429,7 @@ public class PlayerKinematics : MonoBehaviour {
 					dist = hit.distance;
 				}
 				
-				if(hit.distance < controllerHeight)
+				if(hit.distance < groundHitDistance)
 				{
 					isOnGround = true;
 					if(closest)
@@ -451,8 +450,7 @@ public class PlayerKinematics : MonoBehaviour {
 							}
 							lastFallingPlatformTime = TimeManager.Instance.MasterSource.TotalTime;
 						}
-						GroundProperties ground = groundObstacle.gameObject.GetComponent<GroundProperties>();
-						groundProperties = ground;
+						groundProperties = groundObstacle.gameObject.GetComponent<GroundProperties>();
 					}
 									
 					if(closest)
@@ -614,8 +612,6 @@ public class PlayerKinematics : MonoBehaviour {
 	
 	private void OnInstantHit(PlayerContactsHandler.Hit hit)
 	{
-		float height = hit.heights.End - controller.height;
-		
 		instantHit = hit;
 		
 		if(!grabbing && !vaulting && !isOnGround) {
@@ -649,7 +645,6 @@ public class PlayerKinematics : MonoBehaviour {
 		grabbedObstacle.isGrabbed = true;
 		isOnGround = true;
 		
-		TimeSource timeSource = TimeManager.Instance.MasterSource;
 		jumpTimeWindow = Interval<float>.CreateUpperBound(0.0f);
 		extraJumpTimeWindow = Interval<float>.CreateUpperBound(0.0f);
 		
@@ -779,13 +774,13 @@ public class PlayerKinematics : MonoBehaviour {
 	}
 		
 	private void SetReset(string type){
-		float nearestRespawn = -10000.0f;
+		float nearestRespawnZ = -10000.0f;
 		Vector3 nearestPosition = Vector3.zero;
 		Transform respawnPoint;
 		// Child 0 is the start candidate. In the loop, it is replaced by the lowest-z respawn
 		// point behind the player.
-		Vector3 firstPosition = respawnPoints.transform.GetChild(0).transform.position;
-		float tmpZ = 0f;
+		Vector3 firstPosition = respawnPoints.transform.GetChild(0).position;
+		float respawnZ = 0f;
 		groundHeight = 0f;
 		groundHeightBeforeJump = 0f;
 		lastRespawnTime = TimeManager.Instance.MasterSource.TotalTime;
@@ -796,13 +791,13 @@ public class PlayerKinematics : MonoBehaviour {
 		OnGroundPropertiesChanged();
 		cheatStartPosition = false;
 		for(int i=0; i < respawnPoints.transform.childCount; i++) {
-			respawnPoint = respawnPoints.transform.GetChild(i).transform;
-			tmpZ = respawnPoint.position.z;
+			respawnPoint = respawnPoints.transform.GetChild(i);
+			respawnZ = respawnPoint.position.z;
 			// Only points behind the player in z count. A respawn picks the nearest of them, and
 			// with none found it falls back to the earliest point.
-			if(tmpZ < transform.position.z) {
-				if(tmpZ > nearestRespawn && type == "respawn") {
-					nearestRespawn = tmpZ;
+			if(respawnZ < transform.position.z) {
+				if(respawnZ > nearestRespawnZ && type == "respawn") {
+					nearestRespawnZ = respawnZ;
 					nearestPosition = respawnPoint.position;
 					respawnZFound = true;
 				}
