@@ -102,7 +102,7 @@ public class Bonus : MonoBehaviour
 	void OnStartSpecialMode()
 	{
 		// Bonuses already collected, and so hidden, keep their texture.
-		if (bonusType == BonusTypes.money && bonusGO.renderer.enabled == true)
+		if (bonusType == BonusTypes.money && bonusGO.renderer.enabled)
 		{	
 			// The early return stops the change particles replaying when the bonus is already
 			// switched.
@@ -115,7 +115,7 @@ public class Bonus : MonoBehaviour
 
 	void OnEndSpecialMode()
 	{
-		if (bonusType == BonusTypes.money && bonusGO.renderer.enabled == true)
+		if (bonusType == BonusTypes.money && bonusGO.renderer.enabled)
 		{
 			transform.GetChild(0).renderer.material.mainTexture = originalTexture;
 			changeBackParticles.Play();			
@@ -153,12 +153,7 @@ public class Bonus : MonoBehaviour
 
     void Update()
     {
-        // get time manager
-        var TimeManager = global::TimeManager.Instance;
-        var TotalTime = TimeManager.MasterSource.TotalTime;
-        var DeltaTime = TimeManager.MasterSource.DeltaTime;
-        
-		float time	= TimeManager.MasterSource.TotalTime - startTime;
+		float time	= TimeManager.Instance.MasterSource.TotalTime - startTime;
 
         float valorPosicionY = startPosition.y + floatAmplitude * Mathf.Sin(time * floatSpeed);
         transform.localPosition = new Vector3(startPosition.x, valorPosicionY, startPosition.z);

@@ -78,7 +78,7 @@ public class EffectsManager : MonoBehaviour
 		// Keeps the prefab's own rotation so effects face the same way wherever they spawn.
 		GameObject instance = Instantiate(effect, parameters.position, effect.transform.rotation) as GameObject;
 		// Each instance removes itself after five seconds, so repeated bonuses do not pile up.
-		Destroy(instance.gameObject, 5.0f);
+		Destroy(instance, 5.0f);
     }
 
     #endregion

@@ -59,18 +59,18 @@ public class FallingObstacles : MonoBehaviour
 
     void Update()
     {
-        if (!sequenceStarted || this.sequenceEnded)
+        if (!sequenceStarted || sequenceEnded)
             return;
 
         float time = TimeManager.Instance.MasterSource.TotalTime;
 
-        // This local shadows the field. Flags are read before they are set, so the sequence ends
-        // on the frame after the last fall is issued.
-        bool sequenceEnded = true;
+        // Flags are read before they are set, so the sequence ends on the frame after the last
+        // fall is issued.
+        bool allFalling = true;
 
         foreach (var f in scheduledFalls)
         {
-            sequenceEnded &= f.falling;
+            allFalling &= f.falling;
 
             if (f.falling)
                 continue;
@@ -84,7 +84,7 @@ public class FallingObstacles : MonoBehaviour
             }
         }
 
-        if (sequenceEnded)
-            this.sequenceEnded = true;
+        if (allFalling)
+            sequenceEnded = true;
     }
 }

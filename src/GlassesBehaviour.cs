@@ -71,27 +71,27 @@ public class GlassesBehaviour : MonoBehaviour
         {
             for (int j = 0; j < pieces.transform.childCount; ++j)
             {
-                GameObject other2 = pieces.transform.GetChild(j).gameObject;
+                GameObject piece = pieces.transform.GetChild(j).gameObject;
 
                 // enable pysics
-                other2.AddComponent<Rigidbody>();
+                piece.AddComponent<Rigidbody>();
 
                 // choose mass
-                other2.rigidbody.mass = Random.Range(minMass, maxMass);
+                piece.rigidbody.mass = Random.Range(minMass, maxMass);
 
                 // The inertia tensor scales with mass: mass 10 gives (5, 5, 10).
-                other2.rigidbody.inertiaTensor = new Vector3(1, 1, 2) * other2.rigidbody.mass * 0.5f;
+                piece.rigidbody.inertiaTensor = new Vector3(1, 1, 2) * piece.rigidbody.mass * 0.5f;
 
                 // forces applied to glass:
-                Vector3 FromPlayerToGlass = other.gameObject.transform.position + new Vector3(0, 1, 0) - other2.rigidbody.position;
-                FromPlayerToGlass += Vector3.right * Random.Range(-1f, 1f);
+                Vector3 glassToPlayer = other.gameObject.transform.position + new Vector3(0, 1, 0) - piece.rigidbody.position;
+                glassToPlayer += Vector3.right * Random.Range(-1f, 1f);
 
-                float Distance = FromPlayerToGlass.magnitude;
+                float Distance = glassToPlayer.magnitude;
 
                 float invDistance = 1 / Distance;
 
                 // direction to apply force
-                Vector3 ImpactPointDirection = -FromPlayerToGlass * invDistance;
+                Vector3 ImpactPointDirection = -glassToPlayer * invDistance;
 
                 // position to apply force
                 Vector3 ImpactPointApplicationPosition = other.gameObject.transform.position + new Vector3(0, 1, 0);
@@ -100,9 +100,9 @@ public class GlassesBehaviour : MonoBehaviour
                 ImpactPointDirection *= 3900 * Mathf.Max(0, 20 - Distance) / 20f;
 
                 // Physics engine control:
-                other2.rigidbody.AddTorque(Vector3.forward*Random.Range(-2000f,2000f));
+                piece.rigidbody.AddTorque(Vector3.forward*Random.Range(-2000f,2000f));
                 
-                other2.rigidbody.AddForceAtPosition(ImpactPointDirection, ImpactPointApplicationPosition);
+                piece.rigidbody.AddForceAtPosition(ImpactPointDirection, ImpactPointApplicationPosition);
             }
 
             gameObject.SendMessage("PlayObstacleSound");

@@ -67,7 +67,6 @@ public class Obstacle : MonoBehaviour
 	
     void OnTriggerEnter(Collider collider)
     {
-        PlayerKinematics _player = collider.gameObject.GetComponent<PlayerKinematics>();
     }
 
     void OnTriggerExit(Collider other)

@@ -2,7 +2,7 @@ using UnityEngine;
 using SBS.Core;
 
 /// <summary>
-/// Runs on those special, very obstacles which enable physics
+/// Runs on those special obstacles which enable physics
 /// when somebody touches them.
 ///
 /// For example: The rolling barrels.

@@ -111,7 +111,7 @@ public class PlayerSpecialMoves : MonoBehaviour {
 		} else if (heightAttachment < 0.98f) {
 			// A LastJumpTime above zero means a jump has happened. Climb needs that jump to be
 			// more than 0.22s old, or the player to be sliding.
-			if (((currentTime - kinematics.LastJumpTime > 0.22f && kinematics.LastJumpTime > 0.0f)) || kinematics.IsSliding) {
+			if ((currentTime - kinematics.LastJumpTime > 0.22f && kinematics.LastJumpTime > 0.0f) || kinematics.IsSliding) {
 				grabType = PlayerKinematics.GrabTypes.climb;	
 			}	
 		}
@@ -147,15 +147,15 @@ public class PlayerSpecialMoves : MonoBehaviour {
 		
 		this.validVaults = VaultType.None;
 		//Identify possible vaults according to the obstacle
-		foreach (KeyValuePair<VaultType,VaultRanges> vau in vaultsValidRange) {
+		foreach (KeyValuePair<VaultType,VaultRanges> vaultRange in vaultsValidRange) {
 			// A vault counts only if the obstacle allows that type and the hit fits its ranges.
-			if (vau.Key == (obs.validVaults & vau.Key)) {
-				if (vau.Value.IsInRange(futureHit)) {
-					this.validVaults |= vau.Key;
+			if (vaultRange.Key == (obs.validVaults & vaultRange.Key)) {
+				if (vaultRange.Value.IsInRange(futureHit)) {
+					this.validVaults |= vaultRange.Key;
 				}
 			}
 		}
-		if (this.validVaults == 0) {
+		if (this.validVaults == VaultType.None) {
 			colliderToVault = null;
 			vaultTime = 0f;
 			this.validVaults = VaultType.None;
