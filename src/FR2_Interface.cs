@@ -1136,7 +1136,7 @@ public class FR2_Interface : FiniteStateMachine {
 
         tfPacksScore.text = bonusPack.ToString();
         tfCurrentScore.text = currentLevelScore.ToString();
-        tfTimeSavedTime.text = StringUtils.MillisecondsToTime(gameplayTime);
+        tfTimeSavedTime.text = StringUtils.SecondsToTime(gameplayTime);
         tfTimeSavedScore.text = secondsScore.ToString();
         tfTotalScore.text = newTotalScore.ToString();
 
@@ -1644,7 +1644,7 @@ public class FR2_Interface : FiniteStateMachine {
         localizationUtils.AddTranslationText(tfTimeLabel, "{hud_time}");
 
         tfTime = mcIngame.getChildByName<MovieClip>("mcTime").getChildByName<TextField>("tfTime");
-        tfTime.text = StringUtils.MillisecondsToTime(gameManager.GameplayTime);
+        tfTime.text = StringUtils.SecondsToTime(gameManager.GameplayTime);
         timeColor = tfTime.textFormat.color;
 
         tfScoreLabel = mcIngame.getChildByName<MovieClip>("mcScore").getChildByName<MovieClip>("mcScoreLabel").getChildByName<TextField>("tfScoreLabel");
@@ -1769,7 +1769,7 @@ public class FR2_Interface : FiniteStateMachine {
             tfTime.textFormat.color = Color.red;
         }
 
-        tfTime.text = StringUtils.MillisecondsToTime(gameManager.GameplayTime);
+        tfTime.text = StringUtils.SecondsToTime(gameManager.GameplayTime);
 
         //INTERFACE PACKS
         if ((!TimeManager.Instance.MasterSource.IsPaused)

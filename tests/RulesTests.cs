@@ -152,7 +152,7 @@ public class RulesTests
     [Fact]
     public void Times_show_minutes_and_two_digit_whole_seconds()
     {
-        Assert.Equal(new[] { "2:05", "1:00", "0:09", "0:00" }, new[] { 125.9f, 60f, 9.99f, -3f }.Select(StringUtils.MillisecondsToTime));
+        Assert.Equal(new[] { "2:05", "1:00", "0:09", "0:00" }, new[] { 125.9f, 60f, 9.99f, -3f }.Select(StringUtils.SecondsToTime));
         Play.StartPlaying();
         Assert.Equal("2:04", Play.Shown("tfTime"));
     }
